@@ -57,13 +57,13 @@ internal partial class Module1
   public static unsafe extern void* EncodePointer(void* Ptr);
 
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern void ProcessUnexpectedException();
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe Taldetix.Exception* ConstructException(Taldetix.Exception* p0, Taldetix.Exception* p1);
@@ -74,7 +74,7 @@ internal partial class Module1
     internal static extern unsafe void NativeLog(ushort* p0, int p1, ushort* p2, ushort* p3);
 
 
-  [DllImport("", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe ushort* PathFindExtensionW(ushort* p0);
@@ -85,211 +85,211 @@ internal partial class Module1
     internal static extern unsafe void NativeLogOther(ushort* p0, int p1, ushort* p2, ushort* p3);
 
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe uint wcslen(ushort* p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void ThrowLengthError(sbyte* p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("libc", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "malloc", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void* @new(uint p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe std.exception* ConstructStdException(std.exception* p0, sbyte** p1);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [SuppressUnmanagedCodeSecurity]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   internal static extern unsafe std.exception* ConstructStdException(std.exception* p0, std.exception* p1);
 
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void __CxxUnregisterExceptionObject(void* p0, int p1);
 
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern int __CxxQueryExceptionSize();
 
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int __CxxDetectRethrow(void* p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int __CxxRegisterExceptionObject(void* p0, void* p1);
 
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int __CxxExceptionFilter(void* p0, void* p1, int p2, void* p3);
 
 
-  [DllImport("", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
 
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("libc", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void* memcpy(void* p0, void* p1, uint p2);
 
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void ThrowOutOfRange(sbyte* p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("libc", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void* memmove(void* p0, void* p1, uint p2);
 
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("libc", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "free", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void DeleteArray(void* p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("libc", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "free", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void delete(void* p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void DestroyStdException(std.exception* p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void* LocalFree(void* p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void DestroyConnectorConfigurationPage(ConnectorConfigurationPage* p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void DestroyConnector(Connector* p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void DeleteCriticalSection(_RTL_CRITICAL_SECTION* p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void DestroyConnectorConfigurationPages(ConnectorConfigurationPages* p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void DestroyRepositoryImpl(RepositoryImpl* p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void DestroyArtifact(Artifact* p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void DestroyArtifactImpl(ArtifactImpl* p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void DestroyArtifacts(Artifacts* p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe Taldetix.Com.ComException* ConstructComException(Taldetix.Com.ComException* p0, ushort* p1, int p2, ushort* p3);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe Repository* ConstructRepository(Repository* p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "ConstructRepositoryCopy", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe Repository* ConstructRepository(Repository* p0, Repository* p1);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void DestroyRepository(Repository* p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe Repository* ConstructRepository(Repository* p0, RepositoryImpl* p1);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe Repository* AssignRepository(Repository* p0, Repository* p1);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe Taldetix.System.IO.FileNotFoundException* ConstructFileNotFoundException(Taldetix.System.IO.FileNotFoundException* p0, ushort* p1, ushort* p2);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe Taldetix.ArgumentException* ConstructArgumentException(Taldetix.ArgumentException* p0, ushort* p1, ushort* p2);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe Artifact* ConstructArtifact(Artifact* p0, ArtifactImpl* p1);
@@ -305,43 +305,43 @@ internal partial class Module1
     internal static extern unsafe Taldetix.Logging.FunctionScopeLogger* ConstructFunctionScopeLogger(Taldetix.Logging.FunctionScopeLogger* p0, ushort* p1, int p2, ushort* p3, ushort* p4);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe Taldetix.Exception* ConstructException(Taldetix.Exception* p0, ushort* p1);
 
 
-  [DllImport("", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int SystemTimeToVariantTime(_SYSTEMTIME* p0, double* p1);
 
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("libc", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe void* memset(void* p0, int p1, uint p2);
 
 
-  [DllImport("", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int VariantTimeToSystemTime(double p0, _SYSTEMTIME* p1);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe ConnectorConfigurationPages* ConstructConnectorConfigurationPages(ConnectorConfigurationPages* p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe Taldetix.ArgumentNullException* ConstructArgumentNullException(Taldetix.ArgumentNullException* p0, ushort* p1, ushort* p2);
 
 
-  [DllImport("", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.ThisCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe ConnectorConfigurationPage* ConstructConnectorConfigurationPage(ConnectorConfigurationPage* p0);
@@ -352,7 +352,7 @@ internal partial class Module1
     internal static extern unsafe void* _getFiberPtrId();
 
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern void _amsg_exit(int p0);
@@ -363,25 +363,25 @@ internal partial class Module1
     internal static extern void __security_init_cookie();
 
 
-  [DllImport("", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.StdCall, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern void Sleep(uint p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern void _cexit();
 
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern unsafe int __FrameUnwindFilter(_EXCEPTION_POINTERS* p0);
 
 
-  [DllImport("", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, EntryPoint = "", ExactSpelling = false, PreserveSig = true, SetLastError = true)]
+  [DllImport("connectornative", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.None, ExactSpelling = false, PreserveSig = true, SetLastError = true)]
   [MethodImpl(MethodImplOptions.Unmanaged)]
   [SuppressUnmanagedCodeSecurity]
   internal static extern void terminate();
@@ -1690,8 +1690,8 @@ internal partial class Module1
             catch (OutOfMemoryException)
             {
               // If the doubling fails, retry with a smaller buffer; the new size is the current
-              // bytes plus 8, while the slot count grows by 4.
-              IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(*__pexit_list_size * 4u + 8u)));
+              // bytes plus 16, as the slot count grows by 4.
+              IntPtr grown = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(*__pexit_list_size * 4u + 16u)));
               // The end pointer is rebased as an offset from the old begin onto the new block,
               // because the reallocation may have moved the buffer.
               end = (delegate*<void>*)((nint)grown.ToPointer() - (nint)begin + (nint)end);

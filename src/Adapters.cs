@@ -1,0 +1,54 @@
+using System.Runtime.InteropServices;
+
+// The module's native adapter for a managed connector: the SDK's native Connector base, then the
+// root that keeps the managed connector alive.
+[StructLayout(LayoutKind.Sequential, Size = 24)]
+internal struct ConnectorNetAdapter
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 8)]
+internal struct ArtifactNetAdapter
+{
+}
+
+// Roots: each holds a GCHandle value at offset 0 that keeps a managed object alive for native code.
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct cr // IConnector
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct cs // AppDomain
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct dd // IArtifact
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct de // IConfigurationPages
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct dg // IRepository
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct dh // IArtifacts
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct dj // IConfigurationPage
+{
+}
+
+[StructLayout(LayoutKind.Sequential, Size = 4)]
+internal struct dk // the message reported when the module fails to load
+{
+}

@@ -1,0 +1,123 @@
+// Stand-in for the C++ library's wide-string members that the module was built with (not available
+// here). Layout of std.y: text inline at 0 while the capacity at 20 is 7 or less, else a heap
+// pointer at 0; length at 16. Errors the library would throw are thrown as managed exceptions.
+using System;
+using System.Runtime.InteropServices;
+
+internal partial class Module1
+{
+  internal const uint MaxStringSize = 0x7FFFFFFEu;
+
+  internal static unsafe ushort* pm(std.y* self)
+  {
+    if (7u < (uint)*(int*)((nint)self + 20))
+      return (ushort*)*(int*)self;
+    return (ushort*)self;
+  }
+
+  internal static unsafe ushort* aat(std.y* self)
+  {
+    return pm(self);
+  }
+
+  // Sets the length and the final 0.
+  internal static unsafe void Eos(std.y* self, uint _Newsize)
+  {
+    *(int*)((nint)self + 16) = (int)_Newsize;
+    pm(self)[_Newsize] = 0;
+  }
+
+  internal static unsafe std.y* pd(std.y* self, std.y* _Right, uint _Roff, uint _Count)
+  {
+    uint size = (uint)*(int*)((nint)_Right + 16);
+    if (size < _Roff)
+      throw new ArgumentOutOfRangeException(nameof(_Roff), "invalid string position");
+    if (size - _Roff < _Count)
+      _Count = size - _Roff;
+    if (self == _Right)
+    {
+      // Assigning a part of itself: the part moves to the front.
+      MoveChars(pm(self), pm(self) + _Roff, _Count);
+      Eos(self, _Count);
+    }
+    else if (pj(self, _Count, false))
+    {
+      CopyChars(pm(self), pm(_Right) + _Roff, _Count);
+      Eos(self, _Count);
+    }
+    return self;
+  }
+
+  internal static unsafe std.y* pd(std.y* self, ushort* _Ptr, uint _Count)
+  {
+    if (Inside(self, _Ptr))
+      return pd(self, self, (uint)(_Ptr - pm(self)), _Count);
+    if (pj(self, _Count, false))
+    {
+      CopyChars(pm(self), _Ptr, _Count);
+      Eos(self, _Count);
+    }
+    return self;
+  }
+
+  internal static unsafe int pb(std.y* self, uint _Off, uint _N0, ushort* _Ptr, uint _Count)
+  {
+    uint size = (uint)*(int*)((nint)self + 16);
+    if (size < _Off)
+      throw new ArgumentOutOfRangeException(nameof(_Off), "invalid string position");
+    if (size - _Off < _N0)
+      _N0 = size - _Off;
+    int result = wmemcmp(pm(self) + _Off, _Ptr, _N0 < _Count ? _N0 : _Count);
+    if (result != 0)
+      return result;
+    return _N0 < _Count ? -1 : _N0 == _Count ? 0 : 1;
+  }
+
+  internal static unsafe std.y* ou(std.y* self, ushort* _Ptr, uint _Count)
+  {
+    uint size = (uint)*(int*)((nint)self + 16);
+    if (MaxStringSize - size < _Count)
+      throw new ArgumentException("string too long");
+    // Text from self is found again by its offset, since the buffer may move.
+    long offset = Inside(self, _Ptr) ? _Ptr - pm(self) : -1;
+    if (pj(self, size + _Count, false))
+    {
+      CopyChars(pm(self) + size, offset < 0 ? _Ptr : pm(self) + offset, _Count);
+      Eos(self, size + _Count);
+    }
+    return self;
+  }
+
+  [return: MarshalAs(UnmanagedType.U1)]
+  internal static unsafe bool pj(std.y* self, uint _Newsize, [MarshalAs(UnmanagedType.U1)] bool _Trim)
+  {
+    if (MaxStringSize < _Newsize)
+      throw new ArgumentException("string too long");
+    uint capacity = (uint)*(int*)((nint)self + 20);
+    uint size = (uint)*(int*)((nint)self + 16);
+    if (capacity < _Newsize)
+    {
+      // Grows by half the capacity at least; the text moves to the new heap buffer.
+      uint newCapacity = _Newsize | 7u;
+      if (newCapacity - capacity < capacity / 2u && capacity <= MaxStringSize - capacity / 2u)
+        newCapacity = capacity + capacity / 2u;
+      ushort* buffer = (ushort*)@new((newCapacity + 1u) * 2u);
+      if (buffer == null)
+        throw new OutOfMemoryException();
+      CopyChars(buffer, pm(self), size);
+      Tidy(self, true, 0u);
+      *(int*)self = (int)buffer;
+      *(int*)((nint)self + 20) = (int)newCapacity;
+      Eos(self, size);
+    }
+    else if (_Trim && _Newsize <= 7u)
+    {
+      Tidy(self, true, _Newsize < size ? _Newsize : size);
+    }
+    else if (_Newsize == 0u)
+    {
+      Eos(self, 0u);
+    }
+    return 0u < _Newsize;
+  }
+}
