@@ -5,7 +5,6 @@
 #   bash host.sh example [HWND]    builds and runs the example
 set -e
 cd "$(dirname "$0")"
-CMD=$1
 DIR=$PWD/.host
 # PATCH: file offset, old bytes, new bytes of the mono-sgen fix below.
 case "$(dpkg --print-architecture)" in
@@ -22,14 +21,14 @@ if [ ! -f "$DIR/config" ]; then
   (cd "$DIR/deb" && apt-get download mono-runtime-sgen:$H mono-runtime-common:$H && for d in *.deb; do dpkg -x "$d" "$DIR"; done)
   # Debian's Mono 6.8 aborts (collect_type_images, metadata.c:3035) on a pointer to a function
   # pointer, as in delegate*<void>*: its FNPTR case is made to return, as the other cases do.
-  set -- $PATCH
-  [ "$(od -An -tx1 -j "$1" -N 2 "$DIR/usr/bin/mono-sgen" | tr -d ' ')" = "$2" ] || { echo "host.sh: unexpected mono-sgen"; exit 1; }
-  printf "$3" | dd of="$DIR/usr/bin/mono-sgen" bs=1 seek="$1" conv=notrunc status=none
+  read -r OFFSET OLD NEW <<< "$PATCH"
+  [ "$(od -An -tx1 -j "$OFFSET" -N 2 "$DIR/usr/bin/mono-sgen" | tr -d ' ')" = "$OLD" ] || { echo "host.sh: unexpected mono-sgen"; exit 1; }
+  printf "$NEW" | dd of="$DIR/usr/bin/mono-sgen" bs=1 seek="$OFFSET" conv=notrunc status=none
   sed "s#\$mono_libdir#$DIR/usr/lib#g" /etc/mono/config > "$DIR/config.new"
   mv "$DIR/config.new" "$DIR/config"
 fi
 MONO="$DIR/usr/bin/mono-sgen --config $DIR/config"
-case "$CMD" in
+case "$1" in
   test)
     dotnet build tests/Tests.csproj -c Release -nologo -v q
     $MONO ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe \
