@@ -48,7 +48,7 @@ internal struct Repository
 {
 }
 
-[StructLayout(LayoutKind.Sequential, Size = 8)]
+[StructLayout(LayoutKind.Sequential, Size = 4)]
 internal struct RepositoryImpl
 {
 }
