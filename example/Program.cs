@@ -29,7 +29,7 @@ internal static class Program
     foreach (IConnector connector in new IConnector[] { dialog, new PlainConnector() })
     {
       ConnectorNetAdapter adapter;
-      cr* root = (cr*)((byte*)&adapter + 20);
+      ConnectorRoot* root = (ConnectorRoot*)((byte*)&adapter + 20);
       Module1.ConstructConnectorRoot(root, connector);
       Console.WriteLine("{0} IsConfigurable: {1}", connector.GetType().Name, Module1.IsConfigurable(&adapter));
       Module1.Configure(&adapter, (HWND__*)window);

@@ -14,41 +14,41 @@ internal struct ArtifactNetAdapter
 
 // Roots: each holds a GCHandle value at offset 0 that keeps a managed object alive for native code.
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct cr // IConnector
+internal struct ConnectorRoot // IConnector
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct cs // AppDomain
+internal struct AppDomainRoot // AppDomain
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct dd // IArtifact
+internal struct ArtifactRoot // IArtifact
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct de // IConfigurationPages
+internal struct PagesRoot // IConfigurationPages
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct dg // IRepository
+internal struct RepositoryRoot // IRepository
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct dh // IArtifacts
+internal struct ArtifactsRoot // IArtifacts
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct dj // IConfigurationPage
+internal struct PageRoot // IConfigurationPage
 {
 }
 
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct dk // the message reported when the module fails to load
+internal struct MessageRoot // the message reported when the module fails to load
 {
 }

@@ -580,7 +580,7 @@ internal partial class Module1
     try
     {
       IConfigurable configurable;
-      configurable = (IConfigurable)GetConnector((cr*)((nint)self + 20));
+      configurable = (IConfigurable)GetConnector((ConnectorRoot*)((nint)self + 20));
       return true;
     }
     catch (InvalidCastException)
@@ -595,7 +595,7 @@ internal partial class Module1
     // propagate.
     try
     {
-      ((IConfigurable)GetConnector((cr*)((nint)self + 20))).Configure((long)hParentWnd);
+      ((IConfigurable)GetConnector((ConnectorRoot*)((nint)self + 20))).Configure((long)hParentWnd);
     }
     catch (InvalidCastException)
     {
@@ -608,7 +608,7 @@ internal partial class Module1
     return result;
   }
 
-  internal static unsafe cr* ConstructConnectorRoot(cr* self, IConnector connector)
+  internal static unsafe ConnectorRoot* ConstructConnectorRoot(ConnectorRoot* self, IConnector connector)
   {
     IntPtr handle;
     // The handle keeps the connector alive while native code holds this root; it must be freed by
@@ -619,7 +619,7 @@ internal partial class Module1
   }
 
   [SpecialName]
-  internal static unsafe cr* ConstructConnectorRoot(cr* self, cr* other)
+  internal static unsafe ConnectorRoot* ConstructConnectorRoot(ConnectorRoot* self, ConnectorRoot* other)
   {
     IntPtr handle;
     GCHandle source;
@@ -633,7 +633,7 @@ internal partial class Module1
 
   [SecurityCritical]
   [DebuggerStepThrough]
-  internal static unsafe void DestroyConnectorRoot(cr* self)
+  internal static unsafe void DestroyConnectorRoot(ConnectorRoot* self)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -646,7 +646,7 @@ internal partial class Module1
 
   [SecurityCritical]
   [DebuggerStepThrough]
-  internal static unsafe cr* AssignConnectorRoot(cr* self, IConnector connector)
+  internal static unsafe ConnectorRoot* AssignConnectorRoot(ConnectorRoot* self, IConnector connector)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -658,7 +658,7 @@ internal partial class Module1
   }
 
   [SecuritySafeCritical]
-  internal static unsafe IConnector GetConnector(cr* self)
+  internal static unsafe IConnector GetConnector(ConnectorRoot* self)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -668,7 +668,7 @@ internal partial class Module1
   }
 
   [SecuritySafeCritical]
-  internal static unsafe IConnector ConnectorFromRoot(cr* self)
+  internal static unsafe IConnector ConnectorFromRoot(ConnectorRoot* self)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -677,7 +677,7 @@ internal partial class Module1
     return (IConnector)gcHandle.Target;
   }
 
-  internal static unsafe cs* ConstructAppDomainRoot(cs* self, AppDomain domain)
+  internal static unsafe AppDomainRoot* ConstructAppDomainRoot(AppDomainRoot* self, AppDomain domain)
   {
     IntPtr handle;
     handle = GCHandle.ToIntPtr(GCHandle.Alloc(domain));
@@ -686,7 +686,7 @@ internal partial class Module1
   }
 
   [SpecialName]
-  internal static unsafe cs* ConstructAppDomainRoot(cs* self, cs* other)
+  internal static unsafe AppDomainRoot* ConstructAppDomainRoot(AppDomainRoot* self, AppDomainRoot* other)
   {
     IntPtr handle;
     GCHandle source;
@@ -699,7 +699,7 @@ internal partial class Module1
 
   [DebuggerStepThrough]
   [SecurityCritical]
-  internal static unsafe void DestroyAppDomainRoot(cs* self)
+  internal static unsafe void DestroyAppDomainRoot(AppDomainRoot* self)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -710,7 +710,7 @@ internal partial class Module1
   }
 
   [SecuritySafeCritical]
-  internal static unsafe AppDomain GetAppDomain(cs* self)
+  internal static unsafe AppDomain GetAppDomain(AppDomainRoot* self)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -978,7 +978,7 @@ internal partial class Module1
     return false;
   }
 
-  internal static unsafe dd* ConstructArtifactRoot(dd* self, IArtifact artifact)
+  internal static unsafe ArtifactRoot* ConstructArtifactRoot(ArtifactRoot* self, IArtifact artifact)
   {
     IntPtr handle;
     handle = GCHandle.ToIntPtr(GCHandle.Alloc(artifact));
@@ -987,7 +987,7 @@ internal partial class Module1
   }
 
   [SpecialName]
-  internal static unsafe dd* ConstructArtifactRoot(dd* self, dd* other)
+  internal static unsafe ArtifactRoot* ConstructArtifactRoot(ArtifactRoot* self, ArtifactRoot* other)
   {
     IntPtr handle;
     GCHandle source;
@@ -1000,7 +1000,7 @@ internal partial class Module1
 
   [DebuggerStepThrough]
   [SecurityCritical]
-  internal static unsafe void DestroyArtifactRoot(dd* self)
+  internal static unsafe void DestroyArtifactRoot(ArtifactRoot* self)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -1012,7 +1012,7 @@ internal partial class Module1
 
   [SecurityCritical]
   [DebuggerStepThrough]
-  internal static unsafe dd* AssignArtifactRoot(dd* self, IArtifact artifact)
+  internal static unsafe ArtifactRoot* AssignArtifactRoot(ArtifactRoot* self, IArtifact artifact)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -1023,7 +1023,7 @@ internal partial class Module1
   }
 
   [SecuritySafeCritical]
-  internal static unsafe IArtifact GetArtifact(dd* self)
+  internal static unsafe IArtifact GetArtifact(ArtifactRoot* self)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -1038,7 +1038,7 @@ internal partial class Module1
     return self;
   }
 
-  internal static unsafe de* ConstructPagesRoot(de* self, IConfigurationPages pages)
+  internal static unsafe PagesRoot* ConstructPagesRoot(PagesRoot* self, IConfigurationPages pages)
   {
     IntPtr handle;
     handle = GCHandle.ToIntPtr(GCHandle.Alloc(pages));
@@ -1047,7 +1047,7 @@ internal partial class Module1
   }
 
   [SpecialName]
-  internal static unsafe de* ConstructPagesRoot(de* self, de* other)
+  internal static unsafe PagesRoot* ConstructPagesRoot(PagesRoot* self, PagesRoot* other)
   {
     IntPtr handle;
     GCHandle source;
@@ -1060,7 +1060,7 @@ internal partial class Module1
 
   [SecurityCritical]
   [DebuggerStepThrough]
-  internal static unsafe void DestroyPagesRoot(de* self)
+  internal static unsafe void DestroyPagesRoot(PagesRoot* self)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -1072,7 +1072,7 @@ internal partial class Module1
 
   [DebuggerStepThrough]
   [SecurityCritical]
-  internal static unsafe de* AssignPagesRoot(de* self, IConfigurationPages pages)
+  internal static unsafe PagesRoot* AssignPagesRoot(PagesRoot* self, IConfigurationPages pages)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -1083,7 +1083,7 @@ internal partial class Module1
   }
 
   [SecuritySafeCritical]
-  internal static unsafe IConfigurationPages GetPages(de* self)
+  internal static unsafe IConfigurationPages GetPages(PagesRoot* self)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -1092,7 +1092,7 @@ internal partial class Module1
     return (IConfigurationPages)gcHandle.Target;
   }
 
-  internal static unsafe dg* ConstructRepositoryRoot(dg* self, IRepository repository)
+  internal static unsafe RepositoryRoot* ConstructRepositoryRoot(RepositoryRoot* self, IRepository repository)
   {
     IntPtr handle;
     handle = GCHandle.ToIntPtr(GCHandle.Alloc(repository));
@@ -1102,7 +1102,7 @@ internal partial class Module1
 
   [SecurityCritical]
   [DebuggerStepThrough]
-  internal static unsafe void DestroyRepositoryRoot(dg* self)
+  internal static unsafe void DestroyRepositoryRoot(RepositoryRoot* self)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -1113,7 +1113,7 @@ internal partial class Module1
   }
 
   [SecuritySafeCritical]
-  internal static unsafe IRepository GetRepository(dg* self)
+  internal static unsafe IRepository GetRepository(RepositoryRoot* self)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -1124,7 +1124,7 @@ internal partial class Module1
 
   [SecuritySafeCritical]
   [DebuggerStepThrough]
-  internal static unsafe dh* ConstructArtifactsRoot(dh* self)
+  internal static unsafe ArtifactsRoot* ConstructArtifactsRoot(ArtifactsRoot* self)
   {
     IntPtr handle;
     // Created with no target; it must be assigned before a read, or the read returns null.
@@ -1135,7 +1135,7 @@ internal partial class Module1
 
   [DebuggerStepThrough]
   [SecurityCritical]
-  internal static unsafe void DestroyArtifactsRoot(dh* self)
+  internal static unsafe void DestroyArtifactsRoot(ArtifactsRoot* self)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -1147,7 +1147,7 @@ internal partial class Module1
 
   [DebuggerStepThrough]
   [SecurityCritical]
-  internal static unsafe dh* AssignArtifactsRoot(dh* self, IArtifacts artifacts)
+  internal static unsafe ArtifactsRoot* AssignArtifactsRoot(ArtifactsRoot* self, IArtifacts artifacts)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -1158,7 +1158,7 @@ internal partial class Module1
   }
 
   [SecuritySafeCritical]
-  internal static unsafe IArtifacts GetArtifacts(dh* self)
+  internal static unsafe IArtifacts GetArtifacts(ArtifactsRoot* self)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -1167,7 +1167,7 @@ internal partial class Module1
     return (IArtifacts)gcHandle.Target;
   }
 
-  internal static unsafe dj* ConstructPageRoot(dj* self, IConfigurationPage page)
+  internal static unsafe PageRoot* ConstructPageRoot(PageRoot* self, IConfigurationPage page)
   {
     IntPtr handle;
     handle = GCHandle.ToIntPtr(GCHandle.Alloc(page));
@@ -1176,7 +1176,7 @@ internal partial class Module1
   }
 
   [SpecialName]
-  internal static unsafe dj* ConstructPageRoot(dj* self, dj* other)
+  internal static unsafe PageRoot* ConstructPageRoot(PageRoot* self, PageRoot* other)
   {
     IntPtr handle;
     GCHandle source;
@@ -1189,7 +1189,7 @@ internal partial class Module1
 
   [DebuggerStepThrough]
   [SecurityCritical]
-  internal static unsafe void DestroyPageRoot(dj* self)
+  internal static unsafe void DestroyPageRoot(PageRoot* self)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -1201,7 +1201,7 @@ internal partial class Module1
 
   [DebuggerStepThrough]
   [SecurityCritical]
-  internal static unsafe dj* AssignPageRoot(dj* self, IConfigurationPage page)
+  internal static unsafe PageRoot* AssignPageRoot(PageRoot* self, IConfigurationPage page)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -1212,7 +1212,7 @@ internal partial class Module1
   }
 
   [SecuritySafeCritical]
-  internal static unsafe IConfigurationPage GetPage(dj* self)
+  internal static unsafe IConfigurationPage GetPage(PageRoot* self)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -1335,7 +1335,7 @@ internal partial class Module1
   internal static unsafe void onAppDomainInitializationFailed(b.LanguageSupport* support)
   {
     // The message is set first so a failure in the following call reports this phase.
-    SetMessage((dk*)support, "The C++ module failed to load while attempting to initialize the default appdomain." + '\n');
+    SetMessage((MessageRoot*)support, "The C++ module failed to load while attempting to initialize the default appdomain." + '\n');
     xu();
   }
 
@@ -1344,7 +1344,7 @@ internal partial class Module1
   internal static unsafe void onUnloadEvent(b.LanguageSupport* support)
   {
     // The message is set before registration, so a failure there reports this phase.
-    SetMessage((dk*)support, "The C++ module failed to load during registration for the unload events." + '\n');
+    SetMessage((MessageRoot*)support, "The C++ module failed to load during registration for the unload events." + '\n');
     RegisterUnloadEvents(new EventHandler(_ModuleUninitializer_Handler));
   }
 
@@ -1416,14 +1416,14 @@ internal partial class Module1
   [SecurityCritical]
   internal static unsafe b.LanguageSupport* vcclrit_ctor(b.LanguageSupport* support)
   {
-    ConstructMessageRoot((dk*)support);
+    ConstructMessageRoot((MessageRoot*)support);
     return support;
   }
 
   [SecurityCritical]
   internal static unsafe void vcclrit_dtor(b.LanguageSupport* support)
   {
-    DestroyMessageRoot((dk*)support);
+    DestroyMessageRoot((MessageRoot*)support);
   }
 
   [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
@@ -1438,7 +1438,7 @@ internal partial class Module1
     RuntimeHelpers.PrepareConstrainedRegions();
     try
     {
-      SetMessage((dk*)support, "The C++ module failed to load." + '\n');
+      SetMessage((MessageRoot*)support, "The C++ module failed to load." + '\n');
       // The increment sits in a finally block of a constrained region, so a thread abort cannot
       // split the increment from the flag.
       RuntimeHelpers.PrepareConstrainedRegions();
@@ -1460,13 +1460,13 @@ internal partial class Module1
       }
       // The message set before the failing step is the one reported, so each phase must set its
       // message before it runs.
-      ModuleLoadException(GetMessage((dk*)support), ex2);
+      ModuleLoadException(GetMessage((MessageRoot*)support), ex2);
     }
   }
 
   [SecuritySafeCritical]
   [DebuggerStepThrough]
-  internal static unsafe dk* ConstructMessageRoot(dk* self)
+  internal static unsafe MessageRoot* ConstructMessageRoot(MessageRoot* self)
   {
     IntPtr handle;
     // Starts with no message; phases store their text here so a failure can report it.
@@ -1477,7 +1477,7 @@ internal partial class Module1
 
   [DebuggerStepThrough]
   [SecurityCritical]
-  internal static unsafe void DestroyMessageRoot(dk* self)
+  internal static unsafe void DestroyMessageRoot(MessageRoot* self)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -1489,7 +1489,7 @@ internal partial class Module1
 
   [SecurityCritical]
   [DebuggerStepThrough]
-  internal static unsafe dk* SetMessage(dk* self, string message)
+  internal static unsafe MessageRoot* SetMessage(MessageRoot* self, string message)
   {
     IntPtr handle;
     GCHandle gcHandle;
@@ -1500,7 +1500,7 @@ internal partial class Module1
   }
 
   [SecuritySafeCritical]
-  internal static unsafe string GetMessage(dk* self)
+  internal static unsafe string GetMessage(MessageRoot* self)
   {
     IntPtr handle;
     GCHandle gcHandle;

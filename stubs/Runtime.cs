@@ -8,7 +8,7 @@ using System.Runtime.InteropServices;
 namespace b
 {
   [StructLayout(LayoutKind.Sequential, Size = 4)]
-  internal struct LanguageSupport // the dk message root at 0
+  internal struct LanguageSupport // the MessageRoot at 0
   {
   }
 
@@ -112,20 +112,20 @@ internal partial class Module1
 
   internal static unsafe void yi(b.LanguageSupport* support)
   {
-    SetMessage((dk*)support, "The C++ module failed to load during vtable initialization." + '\n');
+    SetMessage((MessageRoot*)support, "The C++ module failed to load during vtable initialization." + '\n');
     vtablesInitProgress = b.Progress.State.Started;
     vtablesInitProgress = b.Progress.State.Finished;
     if (AppDomain.CurrentDomain.IsDefaultAppDomain())
       onAppDomainInitializationFailed(support);
-    SetMessage((dk*)support, "The C++ module failed to load during native initialization." + '\n');
+    SetMessage((MessageRoot*)support, "The C++ module failed to load during native initialization." + '\n');
     nativeInitProgress = b.Progress.State.Started;
     InitializeNative();
     nativeInitProgress = b.Progress.State.Finished;
-    SetMessage((dk*)support, "The C++ module failed to load during process initialization." + '\n');
+    SetMessage((MessageRoot*)support, "The C++ module failed to load during process initialization." + '\n');
     perProcessInitProgress = b.Progress.State.Started;
     InitializePerProcess();
     perProcessInitProgress = b.Progress.State.Finished;
-    SetMessage((dk*)support, "The C++ module failed to load during appdomain initialization." + '\n');
+    SetMessage((MessageRoot*)support, "The C++ module failed to load during appdomain initialization." + '\n');
     perAppDomainInitProgress = b.Progress.State.Started;
     _initatexit_app_domain();
     perAppDomainInitProgress = b.Progress.State.Finished;

@@ -22,7 +22,7 @@ public unsafe class AdapterTests
     }
   }
 
-  private static cr* Root(ConnectorNetAdapter* adapter) => (cr*)((byte*)adapter + 20);
+  private static ConnectorRoot* Root(ConnectorNetAdapter* adapter) => (ConnectorRoot*)((byte*)adapter + 20);
 
   [Fact]
   public void ConfigurableConnectorGetsTheWindow()
@@ -57,64 +57,64 @@ public unsafe class AdapterTests
   {
     Plain first = new Plain(), second = new Plain();
     int* roots = stackalloc int[2];
-    Module1.ConstructConnectorRoot((cr*)roots, first);
-    Module1.ConstructConnectorRoot((cr*)roots + 1, (cr*)roots);
+    Module1.ConstructConnectorRoot((ConnectorRoot*)roots, first);
+    Module1.ConstructConnectorRoot((ConnectorRoot*)roots + 1, (ConnectorRoot*)roots);
     Assert.NotEqual(roots[0], roots[1]);
-    Assert.Same(first, Module1.GetConnector((cr*)roots + 1));
+    Assert.Same(first, Module1.GetConnector((ConnectorRoot*)roots + 1));
     int handle = roots[0];
-    Module1.AssignConnectorRoot((cr*)roots, second);
+    Module1.AssignConnectorRoot((ConnectorRoot*)roots, second);
     Assert.Equal(handle, roots[0]);
-    Assert.Same(second, Module1.ConnectorFromRoot((cr*)roots));
+    Assert.Same(second, Module1.ConnectorFromRoot((ConnectorRoot*)roots));
     Assert.Same(first, Target(roots + 1));
-    Module1.DestroyConnectorRoot((cr*)roots);
-    Module1.DestroyConnectorRoot((cr*)roots + 1);
+    Module1.DestroyConnectorRoot((ConnectorRoot*)roots);
+    Module1.DestroyConnectorRoot((ConnectorRoot*)roots + 1);
     Assert.Equal(0, roots[0] | roots[1]);
 
-    Module1.ConstructAppDomainRoot((cs*)roots, AppDomain.CurrentDomain);
-    Module1.ConstructAppDomainRoot((cs*)roots + 1, (cs*)roots);
-    Assert.Same(AppDomain.CurrentDomain, Module1.GetAppDomain((cs*)roots + 1));
-    Module1.DestroyAppDomainRoot((cs*)roots);
-    Module1.DestroyAppDomainRoot((cs*)roots + 1);
+    Module1.ConstructAppDomainRoot((AppDomainRoot*)roots, AppDomain.CurrentDomain);
+    Module1.ConstructAppDomainRoot((AppDomainRoot*)roots + 1, (AppDomainRoot*)roots);
+    Assert.Same(AppDomain.CurrentDomain, Module1.GetAppDomain((AppDomainRoot*)roots + 1));
+    Module1.DestroyAppDomainRoot((AppDomainRoot*)roots);
+    Module1.DestroyAppDomainRoot((AppDomainRoot*)roots + 1);
 
-    Module1.ConstructArtifactRoot((dd*)roots, first);
-    Module1.ConstructArtifactRoot((dd*)roots + 1, (dd*)roots);
-    Module1.AssignArtifactRoot((dd*)roots, second);
-    Assert.Same(second, Module1.GetArtifact((dd*)roots));
-    Assert.Same(first, Module1.GetArtifact((dd*)roots + 1));
-    Module1.DestroyArtifactRoot((dd*)roots);
-    Module1.DestroyArtifactRoot((dd*)roots + 1);
+    Module1.ConstructArtifactRoot((ArtifactRoot*)roots, first);
+    Module1.ConstructArtifactRoot((ArtifactRoot*)roots + 1, (ArtifactRoot*)roots);
+    Module1.AssignArtifactRoot((ArtifactRoot*)roots, second);
+    Assert.Same(second, Module1.GetArtifact((ArtifactRoot*)roots));
+    Assert.Same(first, Module1.GetArtifact((ArtifactRoot*)roots + 1));
+    Module1.DestroyArtifactRoot((ArtifactRoot*)roots);
+    Module1.DestroyArtifactRoot((ArtifactRoot*)roots + 1);
 
-    Module1.ConstructPagesRoot((de*)roots, first);
-    Module1.ConstructPagesRoot((de*)roots + 1, (de*)roots);
-    Module1.AssignPagesRoot((de*)roots, second);
-    Assert.Same(second, Module1.GetPages((de*)roots));
-    Assert.Same(first, Module1.GetPages((de*)roots + 1));
-    Module1.DestroyPagesRoot((de*)roots);
-    Module1.DestroyPagesRoot((de*)roots + 1);
+    Module1.ConstructPagesRoot((PagesRoot*)roots, first);
+    Module1.ConstructPagesRoot((PagesRoot*)roots + 1, (PagesRoot*)roots);
+    Module1.AssignPagesRoot((PagesRoot*)roots, second);
+    Assert.Same(second, Module1.GetPages((PagesRoot*)roots));
+    Assert.Same(first, Module1.GetPages((PagesRoot*)roots + 1));
+    Module1.DestroyPagesRoot((PagesRoot*)roots);
+    Module1.DestroyPagesRoot((PagesRoot*)roots + 1);
 
-    Module1.ConstructPageRoot((dj*)roots, first);
-    Module1.ConstructPageRoot((dj*)roots + 1, (dj*)roots);
-    Module1.AssignPageRoot((dj*)roots, second);
-    Assert.Same(second, Module1.GetPage((dj*)roots));
-    Assert.Same(first, Module1.GetPage((dj*)roots + 1));
-    Module1.DestroyPageRoot((dj*)roots);
-    Module1.DestroyPageRoot((dj*)roots + 1);
+    Module1.ConstructPageRoot((PageRoot*)roots, first);
+    Module1.ConstructPageRoot((PageRoot*)roots + 1, (PageRoot*)roots);
+    Module1.AssignPageRoot((PageRoot*)roots, second);
+    Assert.Same(second, Module1.GetPage((PageRoot*)roots));
+    Assert.Same(first, Module1.GetPage((PageRoot*)roots + 1));
+    Module1.DestroyPageRoot((PageRoot*)roots);
+    Module1.DestroyPageRoot((PageRoot*)roots + 1);
 
-    Module1.ConstructRepositoryRoot((dg*)roots, first);
-    Assert.Same(first, Module1.GetRepository((dg*)roots));
-    Module1.DestroyRepositoryRoot((dg*)roots);
+    Module1.ConstructRepositoryRoot((RepositoryRoot*)roots, first);
+    Assert.Same(first, Module1.GetRepository((RepositoryRoot*)roots));
+    Module1.DestroyRepositoryRoot((RepositoryRoot*)roots);
 
-    Module1.ConstructArtifactsRoot((dh*)roots);
-    Assert.Null(Module1.GetArtifacts((dh*)roots));
-    Module1.AssignArtifactsRoot((dh*)roots, first);
-    Assert.Same(first, Module1.GetArtifacts((dh*)roots));
-    Module1.DestroyArtifactsRoot((dh*)roots);
+    Module1.ConstructArtifactsRoot((ArtifactsRoot*)roots);
+    Assert.Null(Module1.GetArtifacts((ArtifactsRoot*)roots));
+    Module1.AssignArtifactsRoot((ArtifactsRoot*)roots, first);
+    Assert.Same(first, Module1.GetArtifacts((ArtifactsRoot*)roots));
+    Module1.DestroyArtifactsRoot((ArtifactsRoot*)roots);
 
-    Module1.ConstructMessageRoot((dk*)roots);
-    Assert.Null(Module1.GetMessage((dk*)roots));
-    Module1.SetMessage((dk*)roots, "loading");
-    Assert.Equal("loading", Module1.GetMessage((dk*)roots));
-    Module1.DestroyMessageRoot((dk*)roots);
+    Module1.ConstructMessageRoot((MessageRoot*)roots);
+    Assert.Null(Module1.GetMessage((MessageRoot*)roots));
+    Module1.SetMessage((MessageRoot*)roots, "loading");
+    Assert.Equal("loading", Module1.GetMessage((MessageRoot*)roots));
+    Module1.DestroyMessageRoot((MessageRoot*)roots);
     Assert.Equal(0, roots[0]);
   }
 
