@@ -387,14 +387,14 @@ internal partial class Module1
   internal static extern void terminate();
 
 
-  internal static unsafe std.y* AppendChars(std.y* self, ushort* _Ptr)
+  internal static unsafe std.wstring* AppendChars(std.wstring* self, ushort* _Ptr)
   {
     uint length;
     length = wcslen(_Ptr);
     return ou(self, _Ptr, length);
   }
 
-  internal static unsafe void Reserve(std.y* self, uint _Newcap)
+  internal static unsafe void Reserve(std.wstring* self, uint _Newcap)
   {
     uint savedSize;
     uint size;
@@ -414,7 +414,7 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe std.y* ConstructString(std.y* self, std.y* _Right, uint _Roff, uint _Count, std.z* _Al)
+  internal static unsafe std.wstring* ConstructString(std.wstring* self, std.wstring* _Right, uint _Roff, uint _Count, std.wstring_allocator* _Al)
   {
     // The target is first reset to an empty small string so the copy starts from a known state.
     Tidy(self, false, 0u);
@@ -423,12 +423,12 @@ internal partial class Module1
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool StringEqualsChars(std.y* _Left, ushort* _Right)
+  internal static unsafe bool StringEqualsChars(std.wstring* _Left, ushort* _Right)
   {
     return CompareChars(_Left, _Right) == 0;
   }
 
-  internal static unsafe int CompareChars(std.y* self, ushort* _Ptr)
+  internal static unsafe int CompareChars(std.wstring* self, ushort* _Ptr)
   {
     uint length;
     length = wcslen(_Ptr);
@@ -460,13 +460,13 @@ internal partial class Module1
     return 0;
   }
 
-  internal static unsafe std.y* ConstructString(std.y* self)
+  internal static unsafe std.wstring* ConstructString(std.wstring* self)
   {
     Tidy(self, false, 0u);
     return self;
   }
 
-  internal static unsafe std.y* MoveAssign(std.y* self, std.y* _Right)
+  internal static unsafe std.wstring* MoveAssign(std.wstring* self, std.wstring* _Right)
   {
     if (self != _Right)
     {
@@ -492,7 +492,7 @@ internal partial class Module1
   }
 
   [SpecialName]
-  internal static unsafe std.y* ConstructString(std.y* self, std.y* _Right)
+  internal static unsafe std.wstring* ConstructString(std.wstring* self, std.wstring* _Right)
   {
     Tidy(self, false, 0u);
     // uint.MaxValue as count means copy to the end of the source.
@@ -500,7 +500,7 @@ internal partial class Module1
     return self;
   }
 
-  internal static unsafe std.y* ConstructString(std.y* self, ushort* _Ptr)
+  internal static unsafe std.wstring* ConstructString(std.wstring* self, ushort* _Ptr)
   {
     Tidy(self, false, 0u);
     AssignChars(self, _Ptr);
@@ -508,7 +508,7 @@ internal partial class Module1
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool Inside(std.y* self, ushort* _Ptr)
+  internal static unsafe bool Inside(std.wstring* self, ushort* _Ptr)
   {
     // Checks whether a pointer falls inside this string's current text, so a caller can handle
     // copies from itself; null is never inside.
@@ -519,19 +519,19 @@ internal partial class Module1
     return false;
   }
 
-  internal static unsafe std.y* AssignChars(std.y* self, ushort* _Ptr)
+  internal static unsafe std.wstring* AssignChars(std.wstring* self, ushort* _Ptr)
   {
     uint length;
     length = wcslen(_Ptr);
     return pd(self, _Ptr, length);
   }
 
-  internal static unsafe void Destroy(std.y* self)
+  internal static unsafe void Destroy(std.wstring* self)
   {
     Tidy(self, true, 0u);
   }
 
-  internal static unsafe void Tidy(std.y* self, [MarshalAs(UnmanagedType.U1)] bool _Built, uint _Newsize)
+  internal static unsafe void Tidy(std.wstring* self, [MarshalAs(UnmanagedType.U1)] bool _Built, uint _Newsize)
   {
     ushort* buffer;
     // The heap buffer is freed only if the string was built and its capacity is above 7; the first
@@ -767,14 +767,14 @@ internal partial class Module1
     delete((void*)*(int*)((nint)self + 4));
   }
 
-  internal static unsafe std.y* Key(std.cw._Node* _Pnode)
+  internal static unsafe std.wstring* Key(std.cw._Node* _Pnode)
   {
     // The key string starts at offset 12 of the node, where the value pair begins.
-    return (std.y*)((nint)_Pnode + 12);
+    return (std.wstring*)((nint)_Pnode + 12);
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool KeyLess(std.cn* self, std.y* _Left, std.y* _Right)
+  internal static unsafe bool KeyLess(std.cn* self, std.wstring* _Left, std.wstring* _Right)
   {
     return StringLess(_Left, _Right);
   }
@@ -790,7 +790,7 @@ internal partial class Module1
     return (std.cw._Node*)*(int*)self;
   }
 
-  internal static unsafe std.ct* ConstructPair(std.ct* self, std.y* _Val1, Repository* _Val2)
+  internal static unsafe std.ct* ConstructPair(std.ct* self, std.wstring* _Val1, Repository* _Val2)
   {
     tm((std.cu*)self, _Val1, _Val2);
     return self;
@@ -871,13 +871,13 @@ internal partial class Module1
     DestroyPairDeleting(_Pdest, 0u);
   }
 
-  internal static unsafe std.y* ValueKey(std.ct* _Val)
+  internal static unsafe std.wstring* ValueKey(std.ct* _Val)
   {
-    return (std.y*)_Val;
+    return (std.wstring*)_Val;
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool StringLess(std.y* _Left, std.y* _Right)
+  internal static unsafe bool StringLess(std.wstring* _Left, std.wstring* _Right)
   {
     return Compare(_Left, _Right) < 0;
   }
@@ -890,7 +890,7 @@ internal partial class Module1
     *_Right = saved;
   }
 
-  internal static unsafe int Compare(std.y* self, std.y* _Right)
+  internal static unsafe int Compare(std.wstring* self, std.wstring* _Right)
   {
     uint length;
     length = (uint)*(int*)((nint)_Right + 16);
@@ -963,7 +963,7 @@ internal partial class Module1
   internal static unsafe std.ct* CopyPair(std.ct* self, std.ct* _Right)
   {
     // The repository half of the pair starts 28 bytes in, after the key string.
-    aau((std.cu*)self, (std.y*)_Right, (Repository*)((nint)_Right + 28));
+    aau((std.cu*)self, (std.wstring*)_Right, (Repository*)((nint)_Right + 28));
     return self;
   }
 

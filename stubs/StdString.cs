@@ -1,5 +1,5 @@
 // Stand-in for the C++ library's wide-string members that the module was built with (not available
-// here). Layout of std.y: text inline at 0 while the capacity at 20 is 7 or less, else a heap
+// here). Layout of std.wstring: text inline at 0 while the capacity at 20 is 7 or less, else a heap
 // pointer at 0; length at 16. Errors the library would throw are thrown as managed exceptions.
 using System;
 using System.Runtime.InteropServices;
@@ -8,26 +8,26 @@ internal partial class Module1
 {
   internal const uint MaxStringSize = 0x7FFFFFFEu;
 
-  internal static unsafe ushort* pm(std.y* self)
+  internal static unsafe ushort* pm(std.wstring* self)
   {
     if (7u < (uint)*(int*)((nint)self + 20))
       return (ushort*)*(int*)self;
     return (ushort*)self;
   }
 
-  internal static unsafe ushort* aat(std.y* self)
+  internal static unsafe ushort* aat(std.wstring* self)
   {
     return pm(self);
   }
 
   // Sets the length and the final 0.
-  internal static unsafe void Eos(std.y* self, uint _Newsize)
+  internal static unsafe void Eos(std.wstring* self, uint _Newsize)
   {
     *(int*)((nint)self + 16) = (int)_Newsize;
     pm(self)[_Newsize] = 0;
   }
 
-  internal static unsafe std.y* pd(std.y* self, std.y* _Right, uint _Roff, uint _Count)
+  internal static unsafe std.wstring* pd(std.wstring* self, std.wstring* _Right, uint _Roff, uint _Count)
   {
     uint size = (uint)*(int*)((nint)_Right + 16);
     if (size < _Roff)
@@ -48,7 +48,7 @@ internal partial class Module1
     return self;
   }
 
-  internal static unsafe std.y* pd(std.y* self, ushort* _Ptr, uint _Count)
+  internal static unsafe std.wstring* pd(std.wstring* self, ushort* _Ptr, uint _Count)
   {
     if (Inside(self, _Ptr))
       return pd(self, self, (uint)(_Ptr - pm(self)), _Count);
@@ -60,7 +60,7 @@ internal partial class Module1
     return self;
   }
 
-  internal static unsafe int pb(std.y* self, uint _Off, uint _N0, ushort* _Ptr, uint _Count)
+  internal static unsafe int pb(std.wstring* self, uint _Off, uint _N0, ushort* _Ptr, uint _Count)
   {
     uint size = (uint)*(int*)((nint)self + 16);
     if (size < _Off)
@@ -73,7 +73,7 @@ internal partial class Module1
     return _N0 < _Count ? -1 : _N0 == _Count ? 0 : 1;
   }
 
-  internal static unsafe std.y* ou(std.y* self, ushort* _Ptr, uint _Count)
+  internal static unsafe std.wstring* ou(std.wstring* self, ushort* _Ptr, uint _Count)
   {
     uint size = (uint)*(int*)((nint)self + 16);
     if (MaxStringSize - size < _Count)
@@ -89,7 +89,7 @@ internal partial class Module1
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool pj(std.y* self, uint _Newsize, [MarshalAs(UnmanagedType.U1)] bool _Trim)
+  internal static unsafe bool pj(std.wstring* self, uint _Newsize, [MarshalAs(UnmanagedType.U1)] bool _Trim)
   {
     if (MaxStringSize < _Newsize)
       throw new ArgumentException("string too long");

@@ -28,14 +28,14 @@ internal partial class Module1
     return node;
   }
 
-  internal static unsafe std.cu* aau(std.cu* self, std.y* _Val1, Repository* _Val2)
+  internal static unsafe std.cu* aau(std.cu* self, std.wstring* _Val1, Repository* _Val2)
   {
     return tm(self, _Val1, _Val2);
   }
 
-  internal static unsafe std.cu* tm(std.cu* self, std.y* _Val1, Repository* _Val2)
+  internal static unsafe std.cu* tm(std.cu* self, std.wstring* _Val1, Repository* _Val2)
   {
-    ConstructString((std.y*)self, _Val1);
+    ConstructString((std.wstring*)self, _Val1);
     ConstructRepository((Repository*)((nint)self + 28), _Val2);
     return self;
   }
@@ -43,7 +43,7 @@ internal partial class Module1
   internal static unsafe void sq(std.cu* self)
   {
     DestroyRepository((Repository*)((nint)self + 28));
-    Destroy((std.y*)self);
+    Destroy((std.wstring*)self);
   }
 
   internal static unsafe std.cq* ub(std.cp* self, std.cq* result, std.cm _Where, std.cw._Node* _Node)
@@ -51,7 +51,7 @@ internal partial class Module1
     std.cw._Node* head = *(std.cw._Node**)((nint)self + 4);
     std.cw._Node* where = *(std.cw._Node**)&_Where;
     std.cn* comparator = (std.cn*)self;
-    std.y* key = Key(_Node);
+    std.wstring* key = Key(_Node);
     // The hint is taken only when the key falls strictly between its neighbours; else the place is
     // searched from the root.
     if (*(int*)((nint)self + 8) == 0)

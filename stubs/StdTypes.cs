@@ -5,17 +5,17 @@ using System.Runtime.InteropServices;
 namespace std
 {
   [StructLayout(LayoutKind.Sequential, Size = 28)]
-  internal struct y // wide string
+  internal struct wstring
   {
   }
 
   [StructLayout(LayoutKind.Sequential, Size = 1)]
-  internal struct z // allocator of y
+  internal struct wstring_allocator
   {
   }
 
   [StructLayout(LayoutKind.Sequential, Size = 12)]
-  internal struct co // map of y to Repository
+  internal struct co // map of wstring to Repository
   {
   }
 

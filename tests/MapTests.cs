@@ -18,7 +18,7 @@ public unsafe class MapTests
   // Inserts key with a new repository, using hint (null for End); gives the node the result names.
   private static std.cw._Node* Insert(std.cp* tree, string key, std.cw._Node* hint, Repository* repository = null)
   {
-    std.y* name = stackalloc std.y[1];
+    std.wstring* name = stackalloc std.wstring[1];
     Repository* made = stackalloc Repository[1];
     std.ct* pair = stackalloc std.ct[1];
     std.cm where;

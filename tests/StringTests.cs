@@ -5,11 +5,11 @@ using Xunit;
 
 public unsafe class StringTests
 {
-  internal static string Text(std.y* s) => new string((char*)Module1.pm(s), 0, *(int*)((byte*)s + 16));
+  internal static string Text(std.wstring* s) => new string((char*)Module1.pm(s), 0, *(int*)((byte*)s + 16));
 
-  internal static uint Capacity(std.y* s) => *(uint*)((byte*)s + 20);
+  internal static uint Capacity(std.wstring* s) => *(uint*)((byte*)s + 20);
 
-  internal static std.y* Make(std.y* s, string text)
+  internal static std.wstring* Make(std.wstring* s, string text)
   {
     fixed (char* chars = text)
       return Module1.ConstructString(s, (ushort*)chars);
@@ -18,8 +18,8 @@ public unsafe class StringTests
   [Fact]
   public void AppendPastSevenUnitsMovesToTheHeapAndCompares()
   {
-    std.y* s = stackalloc std.y[1];
-    std.y* other = stackalloc std.y[1];
+    std.wstring* s = stackalloc std.wstring[1];
+    std.wstring* other = stackalloc std.wstring[1];
     Make(s, "repo");
     Assert.Equal(7u, Capacity(s));
     fixed (char* tail = "sitory-one")
@@ -42,7 +42,7 @@ public unsafe class StringTests
   [Fact]
   public void AssignsAndAppendsFromItsOwnText()
   {
-    std.y* s = stackalloc std.y[1];
+    std.wstring* s = stackalloc std.wstring[1];
     Make(s, "abcdefghij");
     Module1.AssignChars(s, Module1.pm(s) + 4);
     Assert.Equal("efghij", Text(s));
@@ -55,8 +55,8 @@ public unsafe class StringTests
   [Fact]
   public void PositionPastTheEndIsAnError()
   {
-    std.y* s = stackalloc std.y[1];
-    std.y* copy = stackalloc std.y[1];
+    std.wstring* s = stackalloc std.wstring[1];
+    std.wstring* copy = stackalloc std.wstring[1];
     Make(s, "abc");
     Module1.ConstructString(copy, s, 1u, uint.MaxValue, null);
     Assert.Equal("bc", Text(copy));
@@ -68,7 +68,7 @@ public unsafe class StringTests
   [Fact]
   public void ReservesAndShrinksBackInline()
   {
-    std.y* s = stackalloc std.y[1];
+    std.wstring* s = stackalloc std.wstring[1];
     Make(s, "abc");
     Module1.Reserve(s, 100u);
     Assert.True(Capacity(s) >= 100u);
@@ -83,8 +83,8 @@ public unsafe class StringTests
   [Fact]
   public void MoveAssignTakesHeapAndInlineText()
   {
-    std.y* source = stackalloc std.y[1];
-    std.y* target = stackalloc std.y[1];
+    std.wstring* source = stackalloc std.wstring[1];
+    std.wstring* target = stackalloc std.wstring[1];
     Make(source, "a string on the heap");
     Make(target, "old");
     ushort* buffer = Module1.pm(source);
