@@ -391,7 +391,7 @@ internal partial class Module1
   {
     uint length;
     length = wcslen(_Ptr);
-    return ou(self, _Ptr, length);
+    return Append(self, _Ptr, length);
   }
 
   internal static unsafe void Reserve(std.wstring* self, uint _Newcap)
@@ -406,10 +406,10 @@ internal partial class Module1
     {
       savedSize = size;
       // After the reallocation the old length is restored and the string ends in a zero again.
-      if (pj(self, _Newcap, true))
+      if (Grow(self, _Newcap, true))
       {
         *(int*)((nint)self + 16) = (int)savedSize;
-        *(short*)((nint)pm(self) + (nint)savedSize * 2) = (short)0;
+        *(short*)((nint)Chars(self) + (nint)savedSize * 2) = (short)0;
       }
     }
   }
@@ -418,7 +418,7 @@ internal partial class Module1
   {
     // The target is first reset to an empty small string so the copy starts from a known state.
     Tidy(self, false, 0u);
-    pd(self, _Right, _Roff, _Count);
+    Assign(self, _Right, _Roff, _Count);
     return self;
   }
 
@@ -432,7 +432,7 @@ internal partial class Module1
   {
     uint length;
     length = wcslen(_Ptr);
-    return pb(self, 0u, (uint)*(int*)((nint)self + 16), _Ptr, length);
+    return Compare(self, 0u, (uint)*(int*)((nint)self + 16), _Ptr, length);
   }
 
   /// <summary>
@@ -496,7 +496,7 @@ internal partial class Module1
   {
     Tidy(self, false, 0u);
     // uint.MaxValue as count means copy to the end of the source.
-    pd(self, _Right, 0u, uint.MaxValue);
+    Assign(self, _Right, 0u, uint.MaxValue);
     return self;
   }
 
@@ -512,7 +512,7 @@ internal partial class Module1
   {
     // Checks whether a pointer falls inside this string's current text, so a caller can handle
     // copies from itself; null is never inside.
-    if (_Ptr != null && (nuint)_Ptr >= (nuint)pm(self) && (nuint)((nint)pm(self) + *(int*)((nint)self + 16) * 2) > (nuint)_Ptr)
+    if (_Ptr != null && (nuint)_Ptr >= (nuint)Chars(self) && (nuint)((nint)Chars(self) + *(int*)((nint)self + 16) * 2) > (nuint)_Ptr)
     {
       return true;
     }
@@ -523,7 +523,7 @@ internal partial class Module1
   {
     uint length;
     length = wcslen(_Ptr);
-    return pd(self, _Ptr, length);
+    return Assign(self, _Ptr, length);
   }
 
   internal static unsafe void Destroy(std.wstring* self)
@@ -547,7 +547,7 @@ internal partial class Module1
     }
     *(int*)((nint)self + 20) = 7;
     *(int*)((nint)self + 16) = (int)_Newsize;
-    *(short*)((nint)pm(self) + (nint)_Newsize * 2) = (short)0;
+    *(short*)((nint)Chars(self) + (nint)_Newsize * 2) = (short)0;
   }
 
   internal static unsafe ushort* CopyChars(ushort* _First1, ushort* _First2, uint _Count)
@@ -894,7 +894,7 @@ internal partial class Module1
   {
     uint length;
     length = (uint)*(int*)((nint)_Right + 16);
-    return pb(self, 0u, (uint)*(int*)((nint)self + 16), aat(_Right), length);
+    return Compare(self, 0u, (uint)*(int*)((nint)self + 16), Chars(_Right), length);
   }
 
   internal static unsafe std.cm* Decrement(std.cm* self)

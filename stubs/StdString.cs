@@ -8,26 +8,21 @@ internal partial class Module1
 {
   internal const uint MaxStringSize = 0x7FFFFFFEu;
 
-  internal static unsafe ushort* pm(std.wstring* self)
+  internal static unsafe ushort* Chars(std.wstring* self)
   {
     if (7u < (uint)*(int*)((nint)self + 20))
       return (ushort*)*(int*)self;
     return (ushort*)self;
   }
 
-  internal static unsafe ushort* aat(std.wstring* self)
-  {
-    return pm(self);
-  }
-
   // Sets the length and the final 0.
   internal static unsafe void Eos(std.wstring* self, uint _Newsize)
   {
     *(int*)((nint)self + 16) = (int)_Newsize;
-    pm(self)[_Newsize] = 0;
+    Chars(self)[_Newsize] = 0;
   }
 
-  internal static unsafe std.wstring* pd(std.wstring* self, std.wstring* _Right, uint _Roff, uint _Count)
+  internal static unsafe std.wstring* Assign(std.wstring* self, std.wstring* _Right, uint _Roff, uint _Count)
   {
     uint size = (uint)*(int*)((nint)_Right + 16);
     if (size < _Roff)
@@ -37,59 +32,59 @@ internal partial class Module1
     if (self == _Right)
     {
       // Assigning a part of itself: the part moves to the front.
-      MoveChars(pm(self), pm(self) + _Roff, _Count);
+      MoveChars(Chars(self), Chars(self) + _Roff, _Count);
       Eos(self, _Count);
     }
-    else if (pj(self, _Count, false))
+    else if (Grow(self, _Count, false))
     {
-      CopyChars(pm(self), pm(_Right) + _Roff, _Count);
+      CopyChars(Chars(self), Chars(_Right) + _Roff, _Count);
       Eos(self, _Count);
     }
     return self;
   }
 
-  internal static unsafe std.wstring* pd(std.wstring* self, ushort* _Ptr, uint _Count)
+  internal static unsafe std.wstring* Assign(std.wstring* self, ushort* _Ptr, uint _Count)
   {
     if (Inside(self, _Ptr))
-      return pd(self, self, (uint)(_Ptr - pm(self)), _Count);
-    if (pj(self, _Count, false))
+      return Assign(self, self, (uint)(_Ptr - Chars(self)), _Count);
+    if (Grow(self, _Count, false))
     {
-      CopyChars(pm(self), _Ptr, _Count);
+      CopyChars(Chars(self), _Ptr, _Count);
       Eos(self, _Count);
     }
     return self;
   }
 
-  internal static unsafe int pb(std.wstring* self, uint _Off, uint _N0, ushort* _Ptr, uint _Count)
+  internal static unsafe int Compare(std.wstring* self, uint _Off, uint _N0, ushort* _Ptr, uint _Count)
   {
     uint size = (uint)*(int*)((nint)self + 16);
     if (size < _Off)
       throw new ArgumentOutOfRangeException(nameof(_Off), "invalid string position");
     if (size - _Off < _N0)
       _N0 = size - _Off;
-    int result = wmemcmp(pm(self) + _Off, _Ptr, _N0 < _Count ? _N0 : _Count);
+    int result = wmemcmp(Chars(self) + _Off, _Ptr, _N0 < _Count ? _N0 : _Count);
     if (result != 0)
       return result;
     return _N0 < _Count ? -1 : _N0 == _Count ? 0 : 1;
   }
 
-  internal static unsafe std.wstring* ou(std.wstring* self, ushort* _Ptr, uint _Count)
+  internal static unsafe std.wstring* Append(std.wstring* self, ushort* _Ptr, uint _Count)
   {
     uint size = (uint)*(int*)((nint)self + 16);
     if (MaxStringSize - size < _Count)
       throw new ArgumentException("string too long");
     // Text from self is found again by its offset, since the buffer may move.
-    long offset = Inside(self, _Ptr) ? _Ptr - pm(self) : -1;
-    if (pj(self, size + _Count, false))
+    long offset = Inside(self, _Ptr) ? _Ptr - Chars(self) : -1;
+    if (Grow(self, size + _Count, false))
     {
-      CopyChars(pm(self) + size, offset < 0 ? _Ptr : pm(self) + offset, _Count);
+      CopyChars(Chars(self) + size, offset < 0 ? _Ptr : Chars(self) + offset, _Count);
       Eos(self, size + _Count);
     }
     return self;
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool pj(std.wstring* self, uint _Newsize, [MarshalAs(UnmanagedType.U1)] bool _Trim)
+  internal static unsafe bool Grow(std.wstring* self, uint _Newsize, [MarshalAs(UnmanagedType.U1)] bool _Trim)
   {
     if (MaxStringSize < _Newsize)
       throw new ArgumentException("string too long");
@@ -104,7 +99,7 @@ internal partial class Module1
       ushort* buffer = (ushort*)@new((newCapacity + 1u) * 2u);
       if (buffer == null)
         throw new OutOfMemoryException();
-      CopyChars(buffer, pm(self), size);
+      CopyChars(buffer, Chars(self), size);
       Tidy(self, true, 0u);
       *(int*)self = (int)buffer;
       *(int*)((nint)self + 20) = (int)newCapacity;

@@ -5,7 +5,7 @@ using Xunit;
 
 public unsafe class StringTests
 {
-  internal static string Text(std.wstring* s) => new string((char*)Module1.pm(s), 0, *(int*)((byte*)s + 16));
+  internal static string Text(std.wstring* s) => new string((char*)Module1.Chars(s), 0, *(int*)((byte*)s + 16));
 
   internal static uint Capacity(std.wstring* s) => *(uint*)((byte*)s + 20);
 
@@ -26,7 +26,7 @@ public unsafe class StringTests
       Module1.AppendChars(s, (ushort*)tail);
     Assert.Equal("repository-one", Text(s));
     Assert.True(Capacity(s) > 7u);
-    Assert.NotEqual((IntPtr)s, (IntPtr)Module1.pm(s));
+    Assert.NotEqual((IntPtr)s, (IntPtr)Module1.Chars(s));
     fixed (char* same = "repository-one")
       Assert.True(Module1.StringEqualsChars(s, (ushort*)same));
     Make(other, "repository");
@@ -44,10 +44,10 @@ public unsafe class StringTests
   {
     std.wstring* s = stackalloc std.wstring[1];
     Make(s, "abcdefghij");
-    Module1.AssignChars(s, Module1.pm(s) + 4);
+    Module1.AssignChars(s, Module1.Chars(s) + 4);
     Assert.Equal("efghij", Text(s));
-    Module1.AppendChars(s, Module1.pm(s));
-    Module1.AppendChars(s, Module1.pm(s) + 6);
+    Module1.AppendChars(s, Module1.Chars(s));
+    Module1.AppendChars(s, Module1.Chars(s) + 6);
     Assert.Equal("efghijefghijefghij", Text(s));
     Module1.Destroy(s);
   }
@@ -75,7 +75,7 @@ public unsafe class StringTests
     Assert.Equal("abc", Text(s));
     Module1.Reserve(s, 5u);
     Assert.Equal(7u, Capacity(s));
-    Assert.Equal((IntPtr)s, (IntPtr)Module1.pm(s));
+    Assert.Equal((IntPtr)s, (IntPtr)Module1.Chars(s));
     Assert.Equal("abc", Text(s));
     Module1.Destroy(s);
   }
@@ -87,10 +87,10 @@ public unsafe class StringTests
     std.wstring* target = stackalloc std.wstring[1];
     Make(source, "a string on the heap");
     Make(target, "old");
-    ushort* buffer = Module1.pm(source);
+    ushort* buffer = Module1.Chars(source);
     Module1.MoveAssign(target, source);
     Assert.Equal("a string on the heap", Text(target));
-    Assert.Equal((IntPtr)buffer, (IntPtr)Module1.pm(target));
+    Assert.Equal((IntPtr)buffer, (IntPtr)Module1.Chars(target));
     Assert.Equal("", Text(source));
     Make(source, "inline");
     Module1.MoveAssign(target, source);
