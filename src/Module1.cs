@@ -564,12 +564,12 @@ internal partial class Module1
 
   internal static unsafe void RegisterCleanup()
   {
-    _atexit_m((delegate*<void>)(&rb));
+    _atexit_m(&DestroyRepositoryMap);
   }
 
   internal static unsafe void DestroyMap(std.co* self)
   {
-    sc((std.cp*)self);
+    DestroyTree((std.cp*)self);
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
@@ -727,7 +727,7 @@ internal partial class Module1
 
   internal static unsafe void DestroyPair(std.ct* self)
   {
-    sq((std.cu*)self);
+    DestroyPairBase((std.cu*)self);
   }
 
   internal static unsafe void EraseSubtree(std.cp* self, std.cw._Node* _Rootnode)
@@ -792,7 +792,7 @@ internal partial class Module1
 
   internal static unsafe std.ct* ConstructPair(std.ct* self, std.wstring* _Val1, Repository* _Val2)
   {
-    tm((std.cu*)self, _Val1, _Val2);
+    ConstructPairBase((std.cu*)self, _Val1, _Val2);
     return self;
   }
 
@@ -804,7 +804,7 @@ internal partial class Module1
     *(int*)((nint)self + 8) = 0;
     // The head node is its own parent, left and right, and is black and nil, which marks an empty
     // tree.
-    head = ua(1u, 0);
+    head = AllocateNodes(1u, 0);
     *(int*)((nint)self + 4) = (int)head;
     *(int*)head = (int)head;
     *(int*)((nint)head + 4) = (int)head;
@@ -851,13 +851,13 @@ internal partial class Module1
 
   internal static unsafe std.cm* Increment(std.cm* self)
   {
-    tt((std.cy*)self);
+    MoveNext((std.cy*)self);
     return self;
   }
 
   internal static unsafe std.cq* InsertAt(std.cp* self, std.cq* result, std.cm _Where, std.ct* _Val)
   {
-    ub(self, result, _Where, ug((std.cx*)self, _Val));
+    InsertNode(self, result, _Where, BuyNode((std.cx*)self, _Val));
     return result;
   }
 
@@ -899,19 +899,19 @@ internal partial class Module1
 
   internal static unsafe std.cm* Decrement(std.cm* self)
   {
-    uf((std.cy*)self);
+    MovePrevious((std.cy*)self);
     return self;
   }
 
   internal static unsafe std.cq* DecrementIterator(std.cq* self)
   {
-    uf((std.cy*)self);
+    MovePrevious((std.cy*)self);
     return self;
   }
 
   internal static unsafe void* DestroyPairDeleting(std.ct* self, uint flags)
   {
-    sq((std.cu*)self);
+    DestroyPairBase((std.cu*)self);
     // Bit 0 of flags says whether the memory is freed after the pair is destroyed.
     if ((flags & 1u) != 0u)
       delete(self);
@@ -923,7 +923,7 @@ internal partial class Module1
     std.cw._Node* node;
     // New nodes point at the head on every link and start red and not nil, until insertion links
     // them.
-    node = ua(1u, 0);
+    node = AllocateNodes(1u, 0);
     *(int*)node = *(int*)((nint)self + 4);
     *(int*)((nint)node + 4) = *(int*)((nint)self + 4);
     *(int*)((nint)node + 8) = *(int*)((nint)self + 4);
@@ -963,7 +963,7 @@ internal partial class Module1
   internal static unsafe std.ct* CopyPair(std.ct* self, std.ct* _Right)
   {
     // The repository half of the pair starts 28 bytes in, after the key string.
-    aau((std.cu*)self, (std.wstring*)_Right, (Repository*)((nint)_Right + 28));
+    ConstructPairBase((std.cu*)self, (std.wstring*)_Right, (Repository*)((nint)_Right + 28));
     return self;
   }
 

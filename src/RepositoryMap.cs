@@ -15,7 +15,7 @@ internal partial class Module1
     RegisterCleanup();
   }
 
-  internal static unsafe void rb()
+  internal static unsafe void DestroyRepositoryMap()
   {
     fixed (std.co* map = &repositoryMap)
       DestroyMap(map);

@@ -5,7 +5,7 @@ using System;
 
 internal partial class Module1
 {
-  internal static unsafe std.cw._Node* ua(uint _Count, int __unnamed001)
+  internal static unsafe std.cw._Node* AllocateNodes(uint _Count, int __unnamed001)
   {
     std.cw._Node* nodes = (std.cw._Node*)@new(_Count * 52u);
     if (nodes == null)
@@ -13,7 +13,7 @@ internal partial class Module1
     return nodes;
   }
 
-  internal static unsafe std.cw._Node* ug(std.cx* self, std.ct* _Val)
+  internal static unsafe std.cw._Node* BuyNode(std.cx* self, std.ct* _Val)
   {
     std.cw._Node* node = BuyNode(self);
     try
@@ -28,25 +28,20 @@ internal partial class Module1
     return node;
   }
 
-  internal static unsafe std.cu* aau(std.cu* self, std.wstring* _Val1, Repository* _Val2)
-  {
-    return tm(self, _Val1, _Val2);
-  }
-
-  internal static unsafe std.cu* tm(std.cu* self, std.wstring* _Val1, Repository* _Val2)
+  internal static unsafe std.cu* ConstructPairBase(std.cu* self, std.wstring* _Val1, Repository* _Val2)
   {
     ConstructString((std.wstring*)self, _Val1);
     ConstructRepository((Repository*)((nint)self + 28), _Val2);
     return self;
   }
 
-  internal static unsafe void sq(std.cu* self)
+  internal static unsafe void DestroyPairBase(std.cu* self)
   {
     DestroyRepository((Repository*)((nint)self + 28));
     Destroy((std.wstring*)self);
   }
 
-  internal static unsafe std.cq* ub(std.cp* self, std.cq* result, std.cm _Where, std.cw._Node* _Node)
+  internal static unsafe std.cq* InsertNode(std.cp* self, std.cq* result, std.cm _Where, std.cw._Node* _Node)
   {
     std.cw._Node* head = *(std.cw._Node**)((nint)self + 4);
     std.cw._Node* where = *(std.cw._Node**)&_Where;
@@ -69,7 +64,7 @@ internal partial class Module1
     else
     {
       std.cw._Node* before = where;
-      uf((std.cy*)&before);
+      MovePrevious((std.cy*)&before);
       if (KeyLess(comparator, key, Key(where)) && KeyLess(comparator, Key(before), key))
       {
         if (*IsNil(*Right(before)) != 0)
@@ -89,7 +84,7 @@ internal partial class Module1
     {
       if (parent == *Left(head))
         return LinkNode(self, result, true, parent, _Node);
-      uf((std.cy*)&previous);
+      MovePrevious((std.cy*)&previous);
     }
     if (KeyLess(comparator, Key(previous), key))
       return LinkNode(self, result, addLeft, parent, _Node);
@@ -174,7 +169,7 @@ internal partial class Module1
     *Parent(where) = child;
   }
 
-  internal static unsafe void tt(std.cy* self)
+  internal static unsafe void MoveNext(std.cy* self)
   {
     std.cw._Node* node = IteratorNode(self);
     if (*IsNil(node) != 0)
@@ -194,7 +189,7 @@ internal partial class Module1
     *(int*)self = (int)node;
   }
 
-  internal static unsafe void uf(std.cy* self)
+  internal static unsafe void MovePrevious(std.cy* self)
   {
     std.cw._Node* node = IteratorNode(self);
     if (*IsNil(node) != 0)
@@ -218,7 +213,7 @@ internal partial class Module1
     *(int*)self = (int)node;
   }
 
-  internal static unsafe void sc(std.cp* self)
+  internal static unsafe void DestroyTree(std.cp* self)
   {
     EraseSubtree(self, *RootLink(self));
     FreeHead((std.cx*)self);
