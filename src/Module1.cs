@@ -1034,7 +1034,7 @@ internal partial class Module1
 
   internal static unsafe ATL.COleDateTime* ConstructDateTime(ATL.COleDateTime* self, int nYear, int nMonth, int nDay, int nHour, int nMin, int nSec)
   {
-    vr(self, nYear, nMonth, nDay, nHour, nMin, nSec);
+    SetDateTime(self, nYear, nMonth, nDay, nHour, nMin, nSec);
     return self;
   }
 
@@ -1287,13 +1287,13 @@ internal partial class Module1
   {
     // True when process-wide init is done and not yet torn down, or the per-domain path is ready
     // and native startup is still uninitialized.
-    return (xq() && !ob) || (xr() && !od && __native_startup_state == __enative_startup_state.__uninitialized);
+    return (HasPerProcess() && !perProcessInitialized) || (HasNative() && !nativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized);
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
   internal static bool start_app_domain_helper_thread()
   {
-    return oc;
+    return startHelperThread;
   }
 
   internal static void managed_ccctor_cleanup()
@@ -1336,7 +1336,7 @@ internal partial class Module1
   {
     // The message is set first so a failure in the following call reports this phase.
     SetMessage((MessageRoot*)support, "The C++ module failed to load while attempting to initialize the default appdomain." + '\n');
-    xu();
+    InitializeDefaultDomain();
   }
 
   [SecurityCritical]
@@ -1360,14 +1360,14 @@ internal partial class Module1
     // Registered exit functions run first; the C runtime is shut down only if this module started
     // it, and the startup state is then reset so a later load starts again.
     _exit_callback();
-    ob = false;
-    if (oh)
+    perProcessInitialized = false;
+    if (startedCRuntime)
     {
       _cexit();
       __native_startup_state = __enative_startup_state.__uninitialized;
-      oh = false;
+      startedCRuntime = false;
     }
-    od = false;
+    nativeInitialized = false;
     return 0;
   }
 
@@ -1383,11 +1383,11 @@ internal partial class Module1
       bool app_domain_shutdown_is_0;
       // The decrement comes before the unload callback, so the last domain to leave is known
       // before that callback runs.
-      app_domain_shutdown_is_0 = Interlocked.Decrement(ref oe) == 0;
+      app_domain_shutdown_is_0 = Interlocked.Decrement(ref appDomainCount) == 0;
       unload_event();
       if (app_domain_shutdown_is_0)
       {
-        yl();
+        UninitializeDefaultDomain();
       }
     }
   }
@@ -1400,11 +1400,11 @@ internal partial class Module1
     try
     {
       bool app_domain_shutdown_is_0;
-      app_domain_shutdown_is_0 = Interlocked.Decrement(ref oe) == 0;
+      app_domain_shutdown_is_0 = Interlocked.Decrement(ref appDomainCount) == 0;
       unload_event();
       if (app_domain_shutdown_is_0)
       {
-        yl();
+        UninitializeDefaultDomain();
       }
     }
     catch (Exception ex)
@@ -1447,10 +1447,10 @@ internal partial class Module1
       }
       finally
       {
-        Interlocked.Increment(ref oe);
+        Interlocked.Increment(ref appDomainCount);
         domainCounted = true;
       }
-      yi(support);
+      InitializeModule(support);
     }
     catch (Exception ex2)
     {
@@ -1530,7 +1530,7 @@ internal partial class Module1
   {
     // The field is cleared before the new object is stored.
     lockHandle = null;
-    yy(value);
+    AllocateLockHandle(value);
   }
 
   [DebuggerStepThrough]
@@ -1538,7 +1538,7 @@ internal partial class Module1
   [return: MarshalAs(UnmanagedType.U1)]
   internal static bool isBuilt()
   {
-    return (yz() != null);
+    return GetLockObject() != null;
   }
 
   [SecurityCritical]
@@ -1563,21 +1563,21 @@ internal partial class Module1
     // negative and it is never released.
     lockCount = lockCount - 1;
     if (lockCount == 0)
-      za();
+      FreeLockHandle();
   }
 
   [DebuggerStepThrough]
   [SecurityCritical]
   internal static void enter()
   {
-    Monitor.Enter(yz());
+    Monitor.Enter(GetLockObject());
   }
 
   [SecurityCritical]
   [DebuggerStepThrough]
   internal static void exit()
   {
-    Monitor.Exit(yz());
+    Monitor.Exit(GetLockObject());
   }
 
   [SecurityCritical]
@@ -1737,9 +1737,9 @@ internal partial class Module1
     {
       IntPtr buffer;
       buffer = Marshal.AllocHGlobal(128);
-      om = (delegate*<void>*)EncodePointer(buffer.ToPointer());
-      oo = om;
-      ol = 32u;
+      __onexitbegin_m = (delegate*<void>*)EncodePointer(buffer.ToPointer());
+      __onexitend_m = __onexitbegin_m;
+      __exit_list_size = 32u;
       result = 1;
       ptd_term();
     }

@@ -12,7 +12,7 @@ namespace ATL
 
 internal partial class Module1
 {
-  internal static unsafe void vr(ATL.COleDateTime* self, int nYear, int nMonth, int nDay, int nHour, int nMin, int nSec)
+  internal static unsafe void SetDateTime(ATL.COleDateTime* self, int nYear, int nMonth, int nDay, int nHour, int nMin, int nSec)
   {
     _SYSTEMTIME time = default;
     time.wYear = (ushort)nYear;

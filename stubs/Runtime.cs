@@ -71,23 +71,22 @@ internal partial class Module1
 {
   // The process exit list: its encoded begin and end, and its slot count.
   [FixedAddressValueType]
-  internal static unsafe delegate*<void>* om;
+  internal static unsafe delegate*<void>* __onexitbegin_m;
   [FixedAddressValueType]
-  internal static unsafe delegate*<void>* oo;
+  internal static unsafe delegate*<void>* __onexitend_m;
   [FixedAddressValueType]
-  internal static uint ol;
-  // ob: per-process init done; od: native init done; oh: this module started the C runtime;
-  // oe: the app domains that loaded the module; oc: an app domain helper thread is wanted.
+  internal static uint __exit_list_size;
+  // startedCRuntime: this module started the C runtime, so it shuts it down at unload.
   [FixedAddressValueType]
-  internal static bool ob;
+  internal static bool perProcessInitialized;
   [FixedAddressValueType]
-  internal static bool od;
+  internal static bool nativeInitialized;
   [FixedAddressValueType]
-  internal static bool oh;
+  internal static bool startedCRuntime;
   [FixedAddressValueType]
-  internal static int oe;
+  internal static int appDomainCount;
   [FixedAddressValueType]
-  internal static bool oc;
+  internal static bool startHelperThread;
   [FixedAddressValueType]
   internal static __enative_startup_state __native_startup_state;
   [FixedAddressValueType]
@@ -110,7 +109,7 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe void yi(b.LanguageSupport* support)
+  internal static unsafe void InitializeModule(b.LanguageSupport* support)
   {
     SetMessage((MessageRoot*)support, "The C++ module failed to load during vtable initialization." + '\n');
     vtablesInitProgress = b.Progress.State.Started;
@@ -134,7 +133,7 @@ internal partial class Module1
   }
 
   // The default domain does the native and per-process steps while they are due.
-  internal static void xu()
+  internal static void InitializeDefaultDomain()
   {
     if (is_initialized())
     {
@@ -145,18 +144,18 @@ internal partial class Module1
 
   internal static void InitializeNative()
   {
-    if (xr() && !od && __native_startup_state == __enative_startup_state.__uninitialized)
+    if (HasNative() && !nativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized)
     {
       // This module starts the C runtime, so it shuts it down at unload.
       __native_startup_state = __enative_startup_state.__initialized;
-      od = true;
-      oh = true;
+      nativeInitialized = true;
+      startedCRuntime = true;
     }
   }
 
   internal static void InitializePerProcess()
   {
-    if (xq() && !ob)
+    if (HasPerProcess() && !perProcessInitialized)
     {
       // The lock is held while the initializers register their exit functions.
       ptd_init();
@@ -164,7 +163,7 @@ internal partial class Module1
       {
         _initatexit_m();
         InitializeRepositoryMap();
-        ob = true;
+        perProcessInitialized = true;
       }
       finally
       {
@@ -175,29 +174,29 @@ internal partial class Module1
 
   // The module has per-process initializers (the repository map) and native work (the C runtime).
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static bool xq()
+  internal static bool HasPerProcess()
   {
     return true;
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static bool xr()
+  internal static bool HasNative()
   {
     return true;
   }
 
-  internal static unsafe void yy(object value)
+  internal static unsafe void AllocateLockHandle(object value)
   {
     lockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
   }
 
-  internal static object yz()
+  internal static object GetLockObject()
   {
     ValueType handle = GetLockHandle();
     return handle == null ? null : ((GCHandle)handle).Target;
   }
 
-  internal static unsafe void za()
+  internal static unsafe void FreeLockHandle()
   {
     if (lockHandle != null)
       GCHandle.FromIntPtr(new IntPtr(lockHandle)).Free();
@@ -206,15 +205,15 @@ internal partial class Module1
 
   internal static unsafe int _atexit_m(delegate*<void> func)
   {
-    fixed (uint* size = &ol)
-    fixed (delegate*<void>** end = &oo)
-    fixed (delegate*<void>** begin = &om)
+    fixed (uint* size = &__exit_list_size)
+    fixed (delegate*<void>** end = &__onexitend_m)
+    fixed (delegate*<void>** begin = &__onexitbegin_m)
       return _atexit_helper(func, size, end, begin);
   }
 
   internal static unsafe void _exit_callback()
   {
-    RunExitList(ref om, ref oo, ref ol);
+    RunExitList(ref __onexitbegin_m, ref __onexitend_m, ref __exit_list_size);
   }
 
   internal static unsafe void _app_exit_callback()
@@ -245,7 +244,7 @@ internal partial class Module1
     Marshal.FreeHGlobal(new IntPtr(begin));
   }
 
-  internal static unsafe void yl()
+  internal static unsafe void UninitializeDefaultDomain()
   {
     _exit_callback(null);
   }

@@ -13,13 +13,13 @@ public unsafe class LoadTests
     Assert.Equal(b.Progress.State.Finished, Module1.perProcessInitProgress);
     Assert.Equal(b.Progress.State.Finished, Module1.perAppDomainInitProgress);
     Assert.Equal(1, Module1.initializedNative);
-    Assert.True(Module1.om != null && Module1.__onexitbegin_app_domain != null);
+    Assert.True(Module1.__onexitbegin_m != null && Module1.__onexitbegin_app_domain != null);
     Assert.True(Module1.isBuilt());
     Assert.False(Module1.is_initialized());
     fixed (std.co* map = &Module1.repositoryMap)
       Assert.Equal(0, *(int*)((byte*)map + 8));
     // The map's cleanup is the process list's one function.
-    Assert.Equal(4L, (nint)Module1.DecodePointer(Module1.oo) - (nint)Module1.DecodePointer(Module1.om));
+    Assert.Equal(4L, (nint)Module1.DecodePointer(Module1.__onexitend_m) - (nint)Module1.DecodePointer(Module1.__onexitbegin_m));
   }
 
   [Fact]
@@ -38,8 +38,8 @@ public unsafe class LoadTests
       Assert.Equal(i + 1, (int)buffer[i]);
     Assert.Equal(-1, Module1._atexit_helper(null, &size, &end, &begin));
     // With no lock built nothing is registered.
-    object lockObject = Module1.yz();
-    Module1.za();
+    object lockObject = Module1.GetLockObject();
+    Module1.FreeLockHandle();
     Assert.Equal(-1, Module1._atexit_helper((delegate*<void>)41, &size, &end, &begin));
     Module1.SetLockObject(lockObject);
     Marshal.FreeHGlobal((IntPtr)buffer);
@@ -82,7 +82,7 @@ public unsafe class LoadTests
       Module1._atexit_helper(&AppDomainExit, size, end, begin);
     Module1._ModuleUninitializer_Handler(null, EventArgs.Empty);
     Module1._ModuleUninitializer_Handler(null, EventArgs.Empty);
-    calls += string.Join(" ", Module1.ob, Module1.od, Module1.oh, Module1.__native_startup_state, Module1.om == null, Module1.isBuilt());
+    calls += string.Join(" ", Module1.perProcessInitialized, Module1.nativeInitialized, Module1.startedCRuntime, Module1.__native_startup_state, Module1.__onexitbegin_m == null, Module1.isBuilt());
     AppDomain.CurrentDomain.SetData("calls", calls);
   }
 
