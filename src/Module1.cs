@@ -409,7 +409,7 @@ internal partial class Module1
       if (Grow(self, _Newcap, true))
       {
         *(int*)((nint)self + 16) = (int)savedSize;
-        *(short*)((nint)Chars(self) + (nint)savedSize * 2) = (short)0;
+        Chars(self)[savedSize] = 0;
       }
     }
   }
@@ -547,7 +547,7 @@ internal partial class Module1
     }
     *(int*)((nint)self + 20) = 7;
     *(int*)((nint)self + 16) = (int)_Newsize;
-    *(short*)((nint)Chars(self) + (nint)_Newsize * 2) = (short)0;
+    Chars(self)[_Newsize] = 0;
   }
 
   internal static unsafe ushort* CopyChars(ushort* _First1, ushort* _First2, uint _Count)
@@ -579,8 +579,7 @@ internal partial class Module1
     // InvalidCastException, and false is returned.
     try
     {
-      IConfigurable configurable;
-      configurable = (IConfigurable)GetConnector((ConnectorRoot*)((nint)self + 20));
+      _ = (IConfigurable)GetConnector((ConnectorRoot*)((nint)self + 20));
       return true;
     }
     catch (InvalidCastException)
@@ -1380,12 +1379,11 @@ internal partial class Module1
     // is skipped unless native init finished.
     if (initializedNative != 0 && Interlocked.Exchange(ref uninitializedFlag, 1) == 0)
     {
-      bool app_domain_shutdown_is_0;
       // The decrement comes before the unload callback, so the last domain to leave is known
       // before that callback runs.
-      app_domain_shutdown_is_0 = Interlocked.Decrement(ref appDomainCount) == 0;
+      bool lastDomainLeft = Interlocked.Decrement(ref appDomainCount) == 0;
       unload_event();
-      if (app_domain_shutdown_is_0)
+      if (lastDomainLeft)
       {
         UninitializeDefaultDomain();
       }
@@ -1399,10 +1397,9 @@ internal partial class Module1
   {
     try
     {
-      bool app_domain_shutdown_is_0;
-      app_domain_shutdown_is_0 = Interlocked.Decrement(ref appDomainCount) == 0;
+      bool lastDomainLeft = Interlocked.Decrement(ref appDomainCount) == 0;
       unload_event();
-      if (app_domain_shutdown_is_0)
+      if (lastDomainLeft)
       {
         UninitializeDefaultDomain();
       }
