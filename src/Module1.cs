@@ -1284,8 +1284,8 @@ internal partial class Module1
   [return: MarshalAs(UnmanagedType.U1)]
   internal static bool is_initialized()
   {
-    // True when process-wide init is done and not yet torn down, or the per-domain path is ready
-    // and native startup is still uninitialized.
+    // True while initialization is due: the per-process work is not done, or the native work is not
+    // done and native startup is still uninitialized.
     return (HasPerProcess() && !perProcessInitialized) || (HasNative() && !nativeInitialized && __native_startup_state == __enative_startup_state.__uninitialized);
   }
 
