@@ -567,9 +567,9 @@ internal partial class Module1
     _atexit_m(&DestroyRepositoryMap);
   }
 
-  internal static unsafe void DestroyMap(std.co* self)
+  internal static unsafe void DestroyMap(std.map* self)
   {
-    DestroyTree((std.cp*)self);
+    DestroyTree((std._Tree*)self);
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
@@ -601,7 +601,7 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe std.cq* End(std.cp* self, std.cq* result)
+  internal static unsafe std._Tree_iterator* End(std._Tree* self, std._Tree_iterator* result)
   {
     *(int*)result = *(int*)((nint)self + 4);
     return result;
@@ -719,19 +719,19 @@ internal partial class Module1
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool IteratorEquals(std.cm* self, std.cm* _Right)
+  internal static unsafe bool IteratorEquals(std._Tree_const_iterator* self, std._Tree_const_iterator* _Right)
   {
     return *(int*)self == *(int*)_Right;
   }
 
-  internal static unsafe void DestroyPair(std.ct* self)
+  internal static unsafe void DestroyPair(std.pair* self)
   {
-    DestroyPairBase((std.cu*)self);
+    DestroyPairBase((std._Pair_base*)self);
   }
 
-  internal static unsafe void EraseSubtree(std.cp* self, std.cw._Node* _Rootnode)
+  internal static unsafe void EraseSubtree(std._Tree* self, std._Tree_nod._Node* _Rootnode)
   {
-    std.cw._Node* next;
+    std._Tree_nod._Node* next;
     next = _Rootnode;
     // Offset 49 is the nil flag; the head sentinel has it set, so an empty subtree does nothing.
     if (*(sbyte*)((nint)_Rootnode + 49) == 0)
@@ -740,65 +740,65 @@ internal partial class Module1
       {
         // Right subtrees are erased by recursion and left children by the loop, so the recursion
         // depth follows right links only.
-        EraseSubtree(self, *(std.cw._Node**)((nint)next + 8));
-        next = *(std.cw._Node**)next;
-        DestroyPairDeleting((std.ct*)((nint)_Rootnode + 12), 0u);
+        EraseSubtree(self, *(std._Tree_nod._Node**)((nint)next + 8));
+        next = *(std._Tree_nod._Node**)next;
+        DestroyPairDeleting((std.pair*)((nint)_Rootnode + 12), 0u);
         delete(_Rootnode);
         _Rootnode = next;
       } while (*(sbyte*)((nint)next + 49) == 0);
     }
   }
 
-  internal static unsafe std.cw._Node** RightmostLink(std.cp* self)
+  internal static unsafe std._Tree_nod._Node** RightmostLink(std._Tree* self)
   {
     // Offset 4 of the tree holds the head node; the head's right link points at the largest node.
-    return (std.cw._Node**)(*(int*)((nint)self + 4) + 8);
+    return (std._Tree_nod._Node**)(*(int*)((nint)self + 4) + 8);
   }
 
-  internal static unsafe std.cw._Node** RootLink(std.cp* self)
+  internal static unsafe std._Tree_nod._Node** RootLink(std._Tree* self)
   {
     // The head's parent link holds the root.
-    return (std.cw._Node**)(*(int*)((nint)self + 4) + 4);
+    return (std._Tree_nod._Node**)(*(int*)((nint)self + 4) + 4);
   }
 
-  internal static unsafe void FreeHead(std.cx* self)
+  internal static unsafe void FreeHead(std._Tree_val* self)
   {
     delete((void*)*(int*)((nint)self + 4));
   }
 
-  internal static unsafe std.wstring* Key(std.cw._Node* _Pnode)
+  internal static unsafe std.wstring* Key(std._Tree_nod._Node* _Pnode)
   {
     // The key string starts at offset 12 of the node, where the value pair begins.
     return (std.wstring*)((nint)_Pnode + 12);
   }
 
   [return: MarshalAs(UnmanagedType.U1)]
-  internal static unsafe bool KeyLess(std.cn* self, std.wstring* _Left, std.wstring* _Right)
+  internal static unsafe bool KeyLess(std.less* self, std.wstring* _Left, std.wstring* _Right)
   {
     return StringLess(_Left, _Right);
   }
 
-  internal static unsafe std.cq* ConstructIterator(std.cq* self, std.cw._Node* _Pnode, std.cx* _Plist)
+  internal static unsafe std._Tree_iterator* ConstructIterator(std._Tree_iterator* self, std._Tree_nod._Node* _Pnode, std._Tree_val* _Plist)
   {
     *(int*)self = (int)_Pnode;
     return self;
   }
 
-  internal static unsafe std.cw._Node* IteratorNode(std.cy* self)
+  internal static unsafe std._Tree_nod._Node* IteratorNode(std._Tree_unchecked_const_iterator* self)
   {
-    return (std.cw._Node*)*(int*)self;
+    return (std._Tree_nod._Node*)*(int*)self;
   }
 
-  internal static unsafe std.ct* ConstructPair(std.ct* self, std.wstring* _Val1, Repository* _Val2)
+  internal static unsafe std.pair* ConstructPair(std.pair* self, std.wstring* _Val1, Repository* _Val2)
   {
-    ConstructPairBase((std.cu*)self, _Val1, _Val2);
+    ConstructPairBase((std._Pair_base*)self, _Val1, _Val2);
     return self;
   }
 
-  internal static unsafe std.cx* ConstructTreeValue(std.cx* self, std.cn* _Parg, std.cv* _Al)
+  internal static unsafe std._Tree_val* ConstructTreeValue(std._Tree_val* self, std.less* _Parg, std.pair_allocator* _Al)
   {
-    std.cw._Node* head;
-    std.cn comparator;
+    std._Tree_nod._Node* head;
+    std.less comparator;
     comparator = *_Parg;
     *(int*)((nint)self + 8) = 0;
     // The head node is its own parent, left and right, and is black and nil, which marks an empty
@@ -813,64 +813,64 @@ internal partial class Module1
     return self;
   }
 
-  internal static unsafe sbyte* IsNil(std.cw._Node* _Pnode)
+  internal static unsafe sbyte* IsNil(std._Tree_nod._Node* _Pnode)
   {
     return (sbyte*)((nint)_Pnode + 49);
   }
 
-  internal static unsafe std.cw._Node** Left(std.cw._Node* _Pnode)
+  internal static unsafe std._Tree_nod._Node** Left(std._Tree_nod._Node* _Pnode)
   {
-    return (std.cw._Node**)_Pnode;
+    return (std._Tree_nod._Node**)_Pnode;
   }
 
-  internal static unsafe std.cw._Node** Parent(std.cw._Node* _Pnode)
+  internal static unsafe std._Tree_nod._Node** Parent(std._Tree_nod._Node* _Pnode)
   {
-    return (std.cw._Node**)((nint)_Pnode + 4);
+    return (std._Tree_nod._Node**)((nint)_Pnode + 4);
   }
 
-  internal static unsafe std.cw._Node** Right(std.cw._Node* _Pnode)
+  internal static unsafe std._Tree_nod._Node** Right(std._Tree_nod._Node* _Pnode)
   {
-    return (std.cw._Node**)((nint)_Pnode + 8);
+    return (std._Tree_nod._Node**)((nint)_Pnode + 8);
   }
 
-  internal static unsafe std.ct* NodeValue(std.cw._Node* _Pnode)
+  internal static unsafe std.pair* NodeValue(std._Tree_nod._Node* _Pnode)
   {
-    return (std.ct*)((nint)_Pnode + 12);
+    return (std.pair*)((nint)_Pnode + 12);
   }
 
-  internal static unsafe void DeallocateNode(std.cz* self, std.cw._Node* _Ptr, uint __unnamed001)
+  internal static unsafe void DeallocateNode(std.node_allocator* self, std._Tree_nod._Node* _Ptr, uint __unnamed001)
   {
     delete(_Ptr);
   }
 
-  internal static unsafe sbyte* Color(std.cw._Node* _Pnode)
+  internal static unsafe sbyte* Color(std._Tree_nod._Node* _Pnode)
   {
     return (sbyte*)((nint)_Pnode + 48);
   }
 
-  internal static unsafe std.cm* Increment(std.cm* self)
+  internal static unsafe std._Tree_const_iterator* Increment(std._Tree_const_iterator* self)
   {
-    MoveNext((std.cy*)self);
+    MoveNext((std._Tree_unchecked_const_iterator*)self);
     return self;
   }
 
-  internal static unsafe std.cq* InsertAt(std.cp* self, std.cq* result, std.cm _Where, std.ct* _Val)
+  internal static unsafe std._Tree_iterator* InsertAt(std._Tree* self, std._Tree_iterator* result, std._Tree_const_iterator _Where, std.pair* _Val)
   {
-    InsertNode(self, result, _Where, BuyNode((std.cx*)self, _Val));
+    InsertNode(self, result, _Where, BuyNode((std._Tree_val*)self, _Val));
     return result;
   }
 
-  internal static unsafe std.ct* Forward(std.ct* _Val)
+  internal static unsafe std.pair* Forward(std.pair* _Val)
   {
     return _Val;
   }
 
-  internal static unsafe void DestroyValue(std.cv* _Alval, std.ct* _Pdest)
+  internal static unsafe void DestroyValue(std.pair_allocator* _Alval, std.pair* _Pdest)
   {
     DestroyPairDeleting(_Pdest, 0u);
   }
 
-  internal static unsafe std.wstring* ValueKey(std.ct* _Val)
+  internal static unsafe std.wstring* ValueKey(std.pair* _Val)
   {
     return (std.wstring*)_Val;
   }
@@ -896,30 +896,30 @@ internal partial class Module1
     return Compare(self, 0u, (uint)*(int*)((nint)self + 16), Chars(_Right), length);
   }
 
-  internal static unsafe std.cm* Decrement(std.cm* self)
+  internal static unsafe std._Tree_const_iterator* Decrement(std._Tree_const_iterator* self)
   {
-    MovePrevious((std.cy*)self);
+    MovePrevious((std._Tree_unchecked_const_iterator*)self);
     return self;
   }
 
-  internal static unsafe std.cq* DecrementIterator(std.cq* self)
+  internal static unsafe std._Tree_iterator* DecrementIterator(std._Tree_iterator* self)
   {
-    MovePrevious((std.cy*)self);
+    MovePrevious((std._Tree_unchecked_const_iterator*)self);
     return self;
   }
 
-  internal static unsafe void* DestroyPairDeleting(std.ct* self, uint flags)
+  internal static unsafe void* DestroyPairDeleting(std.pair* self, uint flags)
   {
-    DestroyPairBase((std.cu*)self);
+    DestroyPairBase((std._Pair_base*)self);
     // Bit 0 of flags says whether the memory is freed after the pair is destroyed.
     if ((flags & 1u) != 0u)
       delete(self);
     return self;
   }
 
-  internal static unsafe std.cw._Node* BuyNode(std.cx* self)
+  internal static unsafe std._Tree_nod._Node* BuyNode(std._Tree_val* self)
   {
-    std.cw._Node* node;
+    std._Tree_nod._Node* node;
     // New nodes point at the head on every link and start red and not nil, until insertion links
     // them.
     node = AllocateNodes(1u, 0);
@@ -931,14 +931,14 @@ internal partial class Module1
     return node;
   }
 
-  internal static unsafe void ConstructValue(std.cv* _Alval, std.ct* _Pdest, std.ct* _Src)
+  internal static unsafe void ConstructValue(std.pair_allocator* _Alval, std.pair* _Pdest, std.pair* _Src)
   {
     ConstructAt(_Alval, _Pdest, _Src);
   }
 
-  internal static unsafe void ConstructAt(std.cv* self, std.ct* _Ptr, std.ct* _Val)
+  internal static unsafe void ConstructAt(std.pair_allocator* self, std.pair* _Ptr, std.pair* _Val)
   {
-    std.ct* target;
+    std.pair* target;
     bool constructed;
     target = _Ptr;
     constructed = false;
@@ -959,10 +959,10 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe std.ct* CopyPair(std.ct* self, std.ct* _Right)
+  internal static unsafe std.pair* CopyPair(std.pair* self, std.pair* _Right)
   {
     // The repository half of the pair starts 28 bytes in, after the key string.
-    ConstructPairBase((std.cu*)self, (std.wstring*)_Right, (Repository*)((nint)_Right + 28));
+    ConstructPairBase((std._Pair_base*)self, (std.wstring*)_Right, (Repository*)((nint)_Right + 28));
     return self;
   }
 

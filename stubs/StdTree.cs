@@ -5,47 +5,47 @@ using System;
 
 internal partial class Module1
 {
-  internal static unsafe std.cw._Node* AllocateNodes(uint _Count, int __unnamed001)
+  internal static unsafe std._Tree_nod._Node* AllocateNodes(uint _Count, int __unnamed001)
   {
-    std.cw._Node* nodes = (std.cw._Node*)@new(_Count * 52u);
+    std._Tree_nod._Node* nodes = (std._Tree_nod._Node*)@new(_Count * 52u);
     if (nodes == null)
       throw new OutOfMemoryException();
     return nodes;
   }
 
-  internal static unsafe std.cw._Node* BuyNode(std.cx* self, std.ct* _Val)
+  internal static unsafe std._Tree_nod._Node* BuyNode(std._Tree_val* self, std.pair* _Val)
   {
-    std.cw._Node* node = BuyNode(self);
+    std._Tree_nod._Node* node = BuyNode(self);
     try
     {
-      ConstructValue((std.cv*)self, NodeValue(node), _Val);
+      ConstructValue((std.pair_allocator*)self, NodeValue(node), _Val);
     }
     catch
     {
-      DeallocateNode((std.cz*)self, node, 1u);
+      DeallocateNode((std.node_allocator*)self, node, 1u);
       throw;
     }
     return node;
   }
 
-  internal static unsafe std.cu* ConstructPairBase(std.cu* self, std.wstring* _Val1, Repository* _Val2)
+  internal static unsafe std._Pair_base* ConstructPairBase(std._Pair_base* self, std.wstring* _Val1, Repository* _Val2)
   {
     ConstructString((std.wstring*)self, _Val1);
     ConstructRepository((Repository*)((nint)self + 28), _Val2);
     return self;
   }
 
-  internal static unsafe void DestroyPairBase(std.cu* self)
+  internal static unsafe void DestroyPairBase(std._Pair_base* self)
   {
     DestroyRepository((Repository*)((nint)self + 28));
     Destroy((std.wstring*)self);
   }
 
-  internal static unsafe std.cq* InsertNode(std.cp* self, std.cq* result, std.cm _Where, std.cw._Node* _Node)
+  internal static unsafe std._Tree_iterator* InsertNode(std._Tree* self, std._Tree_iterator* result, std._Tree_const_iterator _Where, std._Tree_nod._Node* _Node)
   {
-    std.cw._Node* head = *(std.cw._Node**)((nint)self + 4);
-    std.cw._Node* where = *(std.cw._Node**)&_Where;
-    std.cn* comparator = (std.cn*)self;
+    std._Tree_nod._Node* head = *(std._Tree_nod._Node**)((nint)self + 4);
+    std._Tree_nod._Node* where = *(std._Tree_nod._Node**)&_Where;
+    std.less* comparator = (std.less*)self;
     std.wstring* key = Key(_Node);
     // The hint is taken only when the key falls strictly between its neighbours; else the place is
     // searched from the root.
@@ -63,8 +63,8 @@ internal partial class Module1
     }
     else
     {
-      std.cw._Node* before = where;
-      MovePrevious((std.cy*)&before);
+      std._Tree_nod._Node* before = where;
+      MovePrevious((std._Tree_unchecked_const_iterator*)&before);
       if (KeyLess(comparator, key, Key(where)) && KeyLess(comparator, Key(before), key))
       {
         if (*IsNil(*Right(before)) != 0)
@@ -72,33 +72,33 @@ internal partial class Module1
         return LinkNode(self, result, true, where, _Node);
       }
     }
-    std.cw._Node* parent = head;
+    std._Tree_nod._Node* parent = head;
     bool addLeft = true;
-    for (std.cw._Node* next = *RootLink(self); *IsNil(next) == 0; next = addLeft ? *Left(next) : *Right(next))
+    for (std._Tree_nod._Node* next = *RootLink(self); *IsNil(next) == 0; next = addLeft ? *Left(next) : *Right(next))
     {
       parent = next;
       addLeft = KeyLess(comparator, key, Key(next));
     }
-    std.cw._Node* previous = parent;
+    std._Tree_nod._Node* previous = parent;
     if (addLeft)
     {
       if (parent == *Left(head))
         return LinkNode(self, result, true, parent, _Node);
-      MovePrevious((std.cy*)&previous);
+      MovePrevious((std._Tree_unchecked_const_iterator*)&previous);
     }
     if (KeyLess(comparator, Key(previous), key))
       return LinkNode(self, result, addLeft, parent, _Node);
     // The key is present: the new node goes and the result is the node that holds the key.
-    DestroyValue((std.cv*)self, NodeValue(_Node));
-    DeallocateNode((std.cz*)self, _Node, 1u);
+    DestroyValue((std.pair_allocator*)self, NodeValue(_Node));
+    DeallocateNode((std.node_allocator*)self, _Node, 1u);
     *(int*)result = (int)previous;
     return result;
   }
 
   // Links _Node as a child of where (the head for an empty tree) and restores the red-black rules.
-  internal static unsafe std.cq* LinkNode(std.cp* self, std.cq* result, bool addLeft, std.cw._Node* where, std.cw._Node* _Node)
+  internal static unsafe std._Tree_iterator* LinkNode(std._Tree* self, std._Tree_iterator* result, bool addLeft, std._Tree_nod._Node* where, std._Tree_nod._Node* _Node)
   {
-    std.cw._Node* head = *(std.cw._Node**)((nint)self + 4);
+    std._Tree_nod._Node* head = *(std._Tree_nod._Node**)((nint)self + 4);
     *(int*)((nint)self + 8) = *(int*)((nint)self + 8) + 1;
     *Parent(_Node) = where;
     if (where == head)
@@ -119,14 +119,14 @@ internal partial class Module1
       if (where == *Right(head))
         *Right(head) = _Node;
     }
-    for (std.cw._Node* node = _Node; *Color(*Parent(node)) == 0;)
+    for (std._Tree_nod._Node* node = _Node; *Color(*Parent(node)) == 0;)
     {
-      std.cw._Node* parent = *Parent(node);
-      std.cw._Node* grand = *Parent(parent);
+      std._Tree_nod._Node* parent = *Parent(node);
+      std._Tree_nod._Node* grand = *Parent(parent);
       bool onLeft = parent == *Left(grand);
-      delegate*<std.cw._Node*, std.cw._Node**> near = onLeft ? &Left : &Right;
-      delegate*<std.cw._Node*, std.cw._Node**> far = onLeft ? &Right : &Left;
-      std.cw._Node* uncle = *far(grand);
+      delegate*<std._Tree_nod._Node*, std._Tree_nod._Node**> near = onLeft ? &Left : &Right;
+      delegate*<std._Tree_nod._Node*, std._Tree_nod._Node**> far = onLeft ? &Right : &Left;
+      std._Tree_nod._Node* uncle = *far(grand);
       if (*Color(uncle) == 0)
       {
         *Color(parent) = 1;
@@ -152,9 +152,9 @@ internal partial class Module1
   }
 
   // Moves the child of where on the far side up into where's place (far = Right rotates left).
-  internal static unsafe void Rotate(std.cp* self, std.cw._Node* where, delegate*<std.cw._Node*, std.cw._Node**> near, delegate*<std.cw._Node*, std.cw._Node**> far)
+  internal static unsafe void Rotate(std._Tree* self, std._Tree_nod._Node* where, delegate*<std._Tree_nod._Node*, std._Tree_nod._Node**> near, delegate*<std._Tree_nod._Node*, std._Tree_nod._Node**> far)
   {
-    std.cw._Node* child = *far(where);
+    std._Tree_nod._Node* child = *far(where);
     *far(where) = *near(child);
     if (*IsNil(*near(child)) == 0)
       *Parent(*near(child)) = where;
@@ -169,9 +169,9 @@ internal partial class Module1
     *Parent(where) = child;
   }
 
-  internal static unsafe void MoveNext(std.cy* self)
+  internal static unsafe void MoveNext(std._Tree_unchecked_const_iterator* self)
   {
-    std.cw._Node* node = IteratorNode(self);
+    std._Tree_nod._Node* node = IteratorNode(self);
     if (*IsNil(node) != 0)
       return;
     if (*IsNil(*Right(node)) == 0)
@@ -181,7 +181,7 @@ internal partial class Module1
     }
     else
     {
-      std.cw._Node* parent;
+      std._Tree_nod._Node* parent;
       while (*IsNil(parent = *Parent(node)) == 0 && node == *Right(parent))
         node = parent;
       node = parent;
@@ -189,9 +189,9 @@ internal partial class Module1
     *(int*)self = (int)node;
   }
 
-  internal static unsafe void MovePrevious(std.cy* self)
+  internal static unsafe void MovePrevious(std._Tree_unchecked_const_iterator* self)
   {
-    std.cw._Node* node = IteratorNode(self);
+    std._Tree_nod._Node* node = IteratorNode(self);
     if (*IsNil(node) != 0)
     {
       // From the end: the largest node.
@@ -204,7 +204,7 @@ internal partial class Module1
     }
     else
     {
-      std.cw._Node* parent;
+      std._Tree_nod._Node* parent;
       while (*IsNil(parent = *Parent(node)) == 0 && node == *Left(parent))
         node = parent;
       if (*IsNil(node) == 0)
@@ -213,9 +213,9 @@ internal partial class Module1
     *(int*)self = (int)node;
   }
 
-  internal static unsafe void DestroyTree(std.cp* self)
+  internal static unsafe void DestroyTree(std._Tree* self)
   {
     EraseSubtree(self, *RootLink(self));
-    FreeHead((std.cx*)self);
+    FreeHead((std._Tree_val*)self);
   }
 }

@@ -15,61 +15,61 @@ namespace std
   }
 
   [StructLayout(LayoutKind.Sequential, Size = 12)]
-  internal struct co // map of wstring to Repository
+  internal struct map // of wstring to Repository
   {
   }
 
   [StructLayout(LayoutKind.Sequential, Size = 12)]
-  internal struct cp // its tree
+  internal struct _Tree // the map's tree
   {
   }
 
   [StructLayout(LayoutKind.Sequential, Size = 12)]
-  internal struct cx // the tree's value
+  internal struct _Tree_val
   {
   }
 
   [StructLayout(LayoutKind.Sequential, Size = 4)]
-  internal struct cm // iterator
+  internal struct _Tree_const_iterator
   {
   }
 
   [StructLayout(LayoutKind.Sequential, Size = 4)]
-  internal struct cq // iterator
+  internal struct _Tree_iterator
   {
   }
 
   [StructLayout(LayoutKind.Sequential, Size = 4)]
-  internal struct cy // iterator
+  internal struct _Tree_unchecked_const_iterator
   {
   }
 
   [StructLayout(LayoutKind.Sequential, Size = 1)]
-  internal struct cn // key comparator
+  internal struct less // of wstring keys
   {
   }
 
   [StructLayout(LayoutKind.Sequential, Size = 1)]
-  internal struct cv // allocator of pairs
+  internal struct pair_allocator
   {
   }
 
   [StructLayout(LayoutKind.Sequential, Size = 1)]
-  internal struct cz // allocator of nodes
+  internal struct node_allocator
   {
   }
 
   [StructLayout(LayoutKind.Sequential, Size = 36)]
-  internal struct ct // pair of key and Repository
+  internal struct pair // of key and Repository
   {
   }
 
   [StructLayout(LayoutKind.Sequential, Size = 36)]
-  internal struct cu // pair of key and Repository
+  internal struct _Pair_base // of pair
   {
   }
 
-  internal struct cw
+  internal struct _Tree_nod
   {
     [StructLayout(LayoutKind.Sequential, Size = 52)]
     internal struct _Node

@@ -16,7 +16,7 @@ public unsafe class LoadTests
     Assert.True(Module1.__onexitbegin_m != null && Module1.__onexitbegin_app_domain != null);
     Assert.True(Module1.isBuilt());
     Assert.False(Module1.is_initialized());
-    fixed (std.co* map = &Module1.repositoryMap)
+    fixed (std.map* map = &Module1.repositoryMap)
       Assert.Equal(0, *(int*)((byte*)map + 8));
     // The map's cleanup is the process list's one function.
     Assert.Equal(4L, (nint)Module1.DecodePointer(Module1.__onexitend_m) - (nint)Module1.DecodePointer(Module1.__onexitbegin_m));
