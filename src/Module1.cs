@@ -14,17 +14,17 @@ internal partial class Module1
   [FixedAddressValueType]
   internal static int uninitializedFlag;
   [FixedAddressValueType]
-  internal static b.Progress.State nativeInitProgress;
+  internal static CrtImplementationDetails.Progress.State nativeInitProgress;
   [FixedAddressValueType]
   internal static bool destructorsRegistered;
   [FixedAddressValueType]
-  internal static b.Progress.State perProcessInitProgress;
+  internal static CrtImplementationDetails.Progress.State perProcessInitProgress;
   [FixedAddressValueType]
   internal static int initializedNative;
   [FixedAddressValueType]
-  internal static b.Progress.State perAppDomainInitProgress;
+  internal static CrtImplementationDetails.Progress.State perAppDomainInitProgress;
   [FixedAddressValueType]
-  internal static b.Progress.State vtablesInitProgress;
+  internal static CrtImplementationDetails.Progress.State vtablesInitProgress;
   [FixedAddressValueType]
   internal static uint __exit_list_size_app_domain;
   [FixedAddressValueType]
@@ -1242,7 +1242,7 @@ internal partial class Module1
   /// </summary>
   internal static void ModuleLoadExceptionHandler(Exception innerException, Exception nestedException)
   {
-    throw new b.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load." + '\n', innerException, nestedException);
+    throw new CrtImplementationDetails.ModuleLoadExceptionHandlerException("A nested exception occurred after the primary exception that caused the C++ module to fail to load." + '\n', innerException, nestedException);
   }
 
   /// <summary>
@@ -1250,17 +1250,17 @@ internal partial class Module1
   /// </summary>
   internal static void ModuleLoadException(string errorMessage)
   {
-    throw new b.ModuleLoadException(errorMessage);
+    throw new CrtImplementationDetails.ModuleLoadException(errorMessage);
   }
 
   internal static void ModuleLoadException(string errorMessage, Exception innerException)
   {
-    throw new b.ModuleLoadException(errorMessage, innerException);
+    throw new CrtImplementationDetails.ModuleLoadException(errorMessage, innerException);
   }
 
   internal static void RegisterUnloadEvents(EventHandler handler)
   {
-    b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
+    CrtImplementationDetails.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
   }
 
   [SecuritySafeCritical]
@@ -1312,26 +1312,26 @@ internal partial class Module1
 
   internal static void reset_perAppDomainInitProgress()
   {
-    perAppDomainInitProgress = b.Progress.State.NotStarted;
+    perAppDomainInitProgress = CrtImplementationDetails.Progress.State.NotStarted;
   }
 
   internal static void reset_perProcessInitProgress()
   {
-    perProcessInitProgress = b.Progress.State.NotStarted;
+    perProcessInitProgress = CrtImplementationDetails.Progress.State.NotStarted;
   }
 
   internal static void reset_vtablesInitProgress()
   {
-    vtablesInitProgress = b.Progress.State.NotStarted;
+    vtablesInitProgress = CrtImplementationDetails.Progress.State.NotStarted;
   }
 
   internal static void reset_nativeInitProgress()
   {
-    nativeInitProgress = b.Progress.State.NotStarted;
+    nativeInitProgress = CrtImplementationDetails.Progress.State.NotStarted;
   }
 
   [SecurityCritical]
-  internal static unsafe void onAppDomainInitializationFailed(b.LanguageSupport* support)
+  internal static unsafe void onAppDomainInitializationFailed(CrtImplementationDetails.LanguageSupport* support)
   {
     // The message is set first so a failure in the following call reports this phase.
     SetMessage((MessageRoot*)support, "The C++ module failed to load while attempting to initialize the default appdomain." + '\n');
@@ -1340,7 +1340,7 @@ internal partial class Module1
 
   [SecurityCritical]
   [DebuggerStepThrough]
-  internal static unsafe void onUnloadEvent(b.LanguageSupport* support)
+  internal static unsafe void onUnloadEvent(CrtImplementationDetails.LanguageSupport* support)
   {
     // The message is set before registration, so a failure there reports this phase.
     SetMessage((MessageRoot*)support, "The C++ module failed to load during registration for the unload events." + '\n');
@@ -1393,7 +1393,7 @@ internal partial class Module1
   [DebuggerStepThrough]
   [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
   [SecurityCritical]
-  internal static unsafe void onAppDomainInitializationFailedNested(b.LanguageSupport* support, Exception innerException)
+  internal static unsafe void onAppDomainInitializationFailedNested(CrtImplementationDetails.LanguageSupport* support, Exception innerException)
   {
     try
     {
@@ -1411,14 +1411,14 @@ internal partial class Module1
   }
 
   [SecurityCritical]
-  internal static unsafe b.LanguageSupport* vcclrit_ctor(b.LanguageSupport* support)
+  internal static unsafe CrtImplementationDetails.LanguageSupport* vcclrit_ctor(CrtImplementationDetails.LanguageSupport* support)
   {
     ConstructMessageRoot((MessageRoot*)support);
     return support;
   }
 
   [SecurityCritical]
-  internal static unsafe void vcclrit_dtor(b.LanguageSupport* support)
+  internal static unsafe void vcclrit_dtor(CrtImplementationDetails.LanguageSupport* support)
   {
     DestroyMessageRoot((MessageRoot*)support);
   }
@@ -1426,7 +1426,7 @@ internal partial class Module1
   [ReliabilityContract(Consistency.WillNotCorruptState, Cer.Success)]
   [SecurityCritical]
   [DebuggerStepThrough]
-  internal static unsafe void onUninitializedLanguageSupport(b.LanguageSupport* support)
+  internal static unsafe void onUninitializedLanguageSupport(CrtImplementationDetails.LanguageSupport* support)
   {
     // Tracks whether the domain count was raised, so the nested cleanup runs only when there is an
     // increment to undo.
@@ -1766,7 +1766,7 @@ internal partial class Module1
   {
     // The handle of the module that holds the marker type is used to resolve metadata tokens in
     // this assembly.
-    return typeof(b.ThisModule).Module.ModuleHandle;
+    return typeof(CrtImplementationDetails.ThisModule).Module.ModuleHandle;
   }
 
   [DebuggerStepThrough]

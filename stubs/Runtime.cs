@@ -1,11 +1,11 @@
 // Stand-in for the mixed-mode runtime the module was built with (not available here): the types
-// of namespace b, the start, and the Module1 members that load and unload the module and keep its
-// exit-function lists.
+// of namespace CrtImplementationDetails, the start, and the Module1 members that load and unload
+// the module and keep its exit-function lists.
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 
-namespace b
+namespace CrtImplementationDetails
 {
   [StructLayout(LayoutKind.Sequential, Size = 4)]
   internal struct LanguageSupport // the MessageRoot at 0
@@ -97,7 +97,7 @@ internal partial class Module1
   // The start: any first use of the module loads it.
   static unsafe Module1()
   {
-    b.LanguageSupport support;
+    CrtImplementationDetails.LanguageSupport support;
     vcclrit_ctor(&support);
     try
     {
@@ -109,25 +109,25 @@ internal partial class Module1
     }
   }
 
-  internal static unsafe void InitializeModule(b.LanguageSupport* support)
+  internal static unsafe void InitializeModule(CrtImplementationDetails.LanguageSupport* support)
   {
     SetMessage((MessageRoot*)support, "The C++ module failed to load during vtable initialization." + '\n');
-    vtablesInitProgress = b.Progress.State.Started;
-    vtablesInitProgress = b.Progress.State.Finished;
+    vtablesInitProgress = CrtImplementationDetails.Progress.State.Started;
+    vtablesInitProgress = CrtImplementationDetails.Progress.State.Finished;
     if (AppDomain.CurrentDomain.IsDefaultAppDomain())
       onAppDomainInitializationFailed(support);
     SetMessage((MessageRoot*)support, "The C++ module failed to load during native initialization." + '\n');
-    nativeInitProgress = b.Progress.State.Started;
+    nativeInitProgress = CrtImplementationDetails.Progress.State.Started;
     InitializeNative();
-    nativeInitProgress = b.Progress.State.Finished;
+    nativeInitProgress = CrtImplementationDetails.Progress.State.Finished;
     SetMessage((MessageRoot*)support, "The C++ module failed to load during process initialization." + '\n');
-    perProcessInitProgress = b.Progress.State.Started;
+    perProcessInitProgress = CrtImplementationDetails.Progress.State.Started;
     InitializePerProcess();
-    perProcessInitProgress = b.Progress.State.Finished;
+    perProcessInitProgress = CrtImplementationDetails.Progress.State.Finished;
     SetMessage((MessageRoot*)support, "The C++ module failed to load during appdomain initialization." + '\n');
-    perAppDomainInitProgress = b.Progress.State.Started;
+    perAppDomainInitProgress = CrtImplementationDetails.Progress.State.Started;
     _initatexit_app_domain();
-    perAppDomainInitProgress = b.Progress.State.Finished;
+    perAppDomainInitProgress = CrtImplementationDetails.Progress.State.Finished;
     onUnloadEvent(support);
     initializedNative = 1;
   }

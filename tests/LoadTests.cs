@@ -8,10 +8,10 @@ public unsafe class LoadTests
   public void FirstUseLoadsTheModule()
   {
     Assert.True(Module1.CanRunManagedCode());
-    Assert.Equal(b.Progress.State.Finished, Module1.vtablesInitProgress);
-    Assert.Equal(b.Progress.State.Finished, Module1.nativeInitProgress);
-    Assert.Equal(b.Progress.State.Finished, Module1.perProcessInitProgress);
-    Assert.Equal(b.Progress.State.Finished, Module1.perAppDomainInitProgress);
+    Assert.Equal(CrtImplementationDetails.Progress.State.Finished, Module1.vtablesInitProgress);
+    Assert.Equal(CrtImplementationDetails.Progress.State.Finished, Module1.nativeInitProgress);
+    Assert.Equal(CrtImplementationDetails.Progress.State.Finished, Module1.perProcessInitProgress);
+    Assert.Equal(CrtImplementationDetails.Progress.State.Finished, Module1.perAppDomainInitProgress);
     Assert.Equal(1, Module1.initializedNative);
     Assert.True(Module1.__onexitbegin_m != null && Module1.__onexitbegin_app_domain != null);
     Assert.True(Module1.isBuilt());
